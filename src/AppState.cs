@@ -1,0 +1,9 @@
+/// <summary>
+/// Top-level screens of the app.
+/// </summary>
+enum AppState {
+	Startup,
+	Splashscreen,
+	Startscreen,
+	Level	 
+}

@@ -1,0 +1,26 @@
+using UnityEngine;
+
+[RequireComponent(typeof(LifetimeEvents))]
+[RequireComponent(typeof(DestroyOnLeavingPlayfield))]
+public sealed class Scenery : PoolableObject
+{
+    public float speed = 0f;
+    public float topPadding = 1f;
+    public float bottomPadding = 1f;
+    [HideInInspector]
+    public float bottomVisibilityBound = float.NaN;
+    public int zLayer = 1;
+
+    public Rect spawnRectangle = new Rect(0, 0, 0, 0);
+
+    protected override void Start()
+    {
+        base.Start();
+    }
+
+    private void Update()
+    {
+        // Moves in world space straight down at speed units per second, whatever the rotation.
+        transform.position += Vector3.down * speed * Time.deltaTime;
+    }
+}

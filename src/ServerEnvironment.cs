@@ -1,0 +1,7 @@
+/// <summary>
+/// Which backend server is used.
+/// </summary>
+internal enum ServerEnvironment {
+  Live,
+  Debug,
+}

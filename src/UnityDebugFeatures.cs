@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty behaviour with no logic of its own.
+/// </summary>
+public class UnityDebugFeatures : MonoBehaviour {
+}
