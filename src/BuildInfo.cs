@@ -10,7 +10,7 @@ internal static class BuildInfo
    /// </summary>
    public const int ShowDebugSwitch = -1;
    public const int Build = 0;
-   public static bool ShouldShowDebug(bool editorDefault)
+   public static bool ShouldShowDebug(bool editorDefault = false)
    {
       return false;
    }

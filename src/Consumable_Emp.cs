@@ -1,4 +1,3 @@
-using Assets.Pure.Utils;
 using UnityEngine;
 
 /// <summary>

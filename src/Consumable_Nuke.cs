@@ -1,5 +1,4 @@
 using UnityEngine;
-using Assets.Pure.Utils;
 using System.Threading;
 
 public sealed class Consumable_Nuke : Loot

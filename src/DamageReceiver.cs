@@ -23,7 +23,7 @@ public sealed class DamageReceiver : ResettableMonoBehaviour
         // Nothing to do.
     }
 
-    internal void OnDamage(float damage, GameObject dealer, OnEffectRequiredCallbackHandler callback)
+    internal void OnDamage(float damage, GameObject dealer, OnEffectRequiredCallbackHandler callback = null)
     {
         if (OnDamageEvent != null)
         {

@@ -66,7 +66,7 @@ public sealed class Enemy : MonoBehaviour {
 			gun.enabled = false;
 		}
 		// NaN means "not currently near the border".
-		antiBlockCloseToBorderSince = Mathf.NaN;
+		antiBlockCloseToBorderSince = float.NaN;
 	}
 
 	void damageReceiver_OnDamageEvent(float damage, GameObject dealer, OnEffectRequiredCallbackHandler effectRequiredCallback)
@@ -173,7 +173,7 @@ public sealed class Enemy : MonoBehaviour {
 						}
 					}
 					else {
-						antiBlockCloseToBorderSince = Mathf.NaN;
+						antiBlockCloseToBorderSince = float.NaN;
 					}
 				}
 			}

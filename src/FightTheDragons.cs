@@ -6,9 +6,9 @@ using System.Text;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using UnityEngine;
-using Backend;
-using Localization;
-using PersistentState;
+using static Backend;
+using static Localization;
+using static PersistentState;
 
 internal sealed class ObfuscatedAsymmetricAlgorithm {
 	internal object rsa;

@@ -223,7 +223,7 @@ public sealed class LevelScreenControl : MonoBehaviour
 		return  bar + this.transform.position;
 	}
 
-	internal float GetPlayfieldWorldWidth(float basePlaneY, float z)
+	internal float GetPlayfieldWorldWidth(float basePlaneY, float z = 0f)
 	{
         float basePlaneY0Dist = this.transform.position.y - basePlaneY;
         float basePlaneY0Width = this.basePlaneY0WorldWidth;

@@ -175,7 +175,7 @@ public sealed class MovementBehaviour : ResettableMonoBehaviour
         float rollTimeRemainder = 0.4f;
         float timeUntilNextConfig = followingConfigTime - Time.time;
 
-        if (rollMode == MovementBehaviorRollMode.HandlePitchAndRoll)
+        if (rollMode == MovementBehaviorRollMode.ByTurnSpeed)
         {
             // In the last 0.4 s before the next config, roll eases toward the mean of the two turn
             // speeds so the change of turn is smooth.

@@ -27,6 +27,7 @@ public enum MovementBehaviorRollMode {
 /// </summary>
 [System.Flags]
 public enum MovementConfigurationInitializers {
+  None = 0,
   AddGunVelocity = 1 << 0,
   StartThrusterEffect = 1 << 1,
   StopThrusterEffect = 1 << 2,

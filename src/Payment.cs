@@ -1,7 +1,4 @@
 using System.Collections.Generic;
-using Stores;
-using Stores.Catalog;
-using Stores.Extensions;
 
 /// <summary>
 /// Lazy singleton. Initialize creates it on the main thread.

@@ -207,7 +207,7 @@ public sealed class PlayerControls : MonoBehaviour
 			return false;
 		}
 		
-		if(device == InputDevice.Touch) {
+		if(device == InputDevice.TouchScreen) {
 			useTouchInput = true;
 			
 			if(button == 0) {
@@ -248,7 +248,7 @@ public sealed class PlayerControls : MonoBehaviour
 			return false;
 		}
 		
-		if(device == InputDevice.Touch) {
+		if(device == InputDevice.TouchScreen) {
 			useTouchInput = true;
 			
 			if(button == 0) {
@@ -282,7 +282,7 @@ public sealed class PlayerControls : MonoBehaviour
 	
 	private bool InputManager_Player_OnMouseUp(int button, Vector3 currentPos, InputDevice device)
 	{
-		if(device == InputDevice.Touch) {
+		if(device == InputDevice.TouchScreen) {
 			if(button == 0) {
 				touch0IsDown = false;
 			}
@@ -301,7 +301,7 @@ public sealed class PlayerControls : MonoBehaviour
 		mouseDownPos[button] = currentPos;
 		onlySelectGunAfterDrag = false;
 		
-		if(device == InputDevice.Touch && button == 0) {
+		if(device == InputDevice.TouchScreen && button == 0) {
 			// A tap while the menu is open only closes it. Reopening then requires a drag.
 			if(IsGunMenuOpenRetriever()) {
 				onlySelectGunAfterDrag = true;
@@ -334,7 +334,7 @@ public sealed class PlayerControls : MonoBehaviour
 		float dragDistance = (currentPos - mouseDownPos[button]).magnitude;
 		mouseState[button] = false;
 		
-		if(device == InputDevice.Touch && button == 0 && wasDown) {
+		if(device == InputDevice.TouchScreen && button == 0 && wasDown) {
 			// The drag threshold is 2% of screen height, about 21.6 px on a 1080 px screen.
 			if(!onlySelectGunAfterDrag || dragDistance > Screen.height * 0.02f) {
 				if(!IsGunMenuOpenRetriever()) {
@@ -365,7 +365,7 @@ public sealed class PlayerControls : MonoBehaviour
 		mouseDownPos[button] = startPos;
 		onlySelectGunAfterDrag = true;
 		
-		if(device == InputDevice.Touch && button == 0 && IsGunMenuOpenRetriever()) {
+		if(device == InputDevice.TouchScreen && button == 0 && IsGunMenuOpenRetriever()) {
 			CloseGunMenu(this, null);
 			return true;
 		} else {

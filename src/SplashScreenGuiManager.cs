@@ -1,4 +1,3 @@
-using Shared;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -36,7 +35,7 @@ public sealed class SplashScreenGuiManager : GuiManager
       var bg = new GuiElement();
       bg.SizeRelParent = Vector2.one;
       bg.Content = new TextureGuiContent();
-      bg.Content.Color = Color.white;
+      (bg.Content as TextureGuiContent).Color = Color.white;
       (bg.Content as TextureGuiContent).BorderMaterial = this.opaqueMaterial;
       (bg.Content as TextureGuiContent).TexRect = new Rect(0, 0, 1, 1);
       (bg.Content as TextureGuiContent).Texture = tex;

@@ -1,5 +1,3 @@
-using Shared;
-using Stores;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

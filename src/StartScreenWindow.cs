@@ -1,5 +1,3 @@
-using Shared;
-using TapTapFm;
 using UnityEngine;
 
 

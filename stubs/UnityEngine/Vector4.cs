@@ -1,0 +1,26 @@
+// Stand-in for the Unity engine (not Unity's code): Vector4, a 4D vector value.
+using System.Globalization;
+
+namespace UnityEngine
+{
+    public struct Vector4
+    {
+        public float x;
+        public float y;
+        public float z;
+        public float w;
+
+        public Vector4(float x, float y, float z, float w)
+        {
+            this.x = x;
+            this.y = y;
+            this.z = z;
+            this.w = w;
+        }
+
+        public static Vector4 one => new Vector4(1f, 1f, 1f, 1f);
+
+        public override string ToString() =>
+            string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1}, {3:F1})", x, y, z, w);
+    }
+}
