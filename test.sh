@@ -6,7 +6,7 @@ dotnet build Game.slnx -c Release -nologo -v quiet
 runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe)
 out=$(mktemp)
 status=0
-mono "$runner" tests/Game.Tests/bin/Release/net48/Game.Tests.dll -parallel none "$@" | tee "$out" || status=$?
+mono "$runner" tests/Game.Tests/bin/Release/net48/Game.Tests.dll -parallel none -noshadow "$@" | tee "$out" || status=$?
 total=$(grep -oE 'Total: [0-9]+' "$out" | grep -oE '[0-9]+' | tail -1)
 failed=$(grep -oE 'Failed: [0-9]+' "$out" | grep -oE '[0-9]+' | tail -1)
 errors=$(grep -oE 'Errors: [0-9]+' "$out" | grep -oE '[0-9]+' | tail -1)

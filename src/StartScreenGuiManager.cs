@@ -179,9 +179,9 @@ public sealed class StartScreenGuiManager : GuiManager
 
       GuiWindow window = this.GetCurrentWindow();
 
-      // Returns false on the start window so the caller handles back itself; any other window is
-      // closed and the press counts as handled.
-      if (window != null && window.GetType() == typeof(StartScreenWindow))
+      // Returns false on the start window, or with no window open, so the caller handles back
+      // itself; any other window is closed and the press counts as handled.
+      if (window == null || window.GetType() == typeof(StartScreenWindow))
       {
          return false;
       }

@@ -25,7 +25,8 @@ namespace UnityEngine
         public static string persistentDataPath { get; set; } = Path.Combine(Path.GetTempPath(), "game-data");
         /// <summary>Where Assets/Resources was copied; text assets are read from here.</summary>
         public static string dataPath { get; set; } = AppDomain.CurrentDomain.BaseDirectory;
-        public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
+        /// <summary>Decides which input devices the game expects; a desktop with mouse and keyboard unless set.</summary>
+        public static RuntimePlatform platform { get; set; } = RuntimePlatform.WindowsEditor;
         public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
         public static bool isPlaying => true;
 
@@ -60,8 +61,9 @@ namespace UnityEngine
 
     public static class Screen
     {
-        public static int width { get; set; } = 1280;
-        public static int height { get; set; } = 720;
+        // a phone held upright
+        public static int width { get; set; } = 720;
+        public static int height { get; set; } = 1280;
     }
 
     public static class Resources
@@ -82,6 +84,12 @@ namespace UnityEngine
             string dir = Path.Combine(Application.dataPath, "Resources", Path.GetDirectoryName(path));
             string file = Directory.Exists(dir)
                 ? Directory.GetFiles(dir, Path.GetFileName(path) + ".*").FirstOrDefault(f => !f.EndsWith(".meta")) : null;
+            if (file != null && file.EndsWith(".png") && type.IsAssignableFrom(typeof(Texture2D)))
+            {
+                var texture = new Texture2D(0, 0) { name = Path.GetFileName(path) };
+                texture.LoadImage(File.ReadAllBytes(file));
+                return texture;
+            }
             if (file == null || !type.IsAssignableFrom(typeof(TextAsset)))
             {
                 return null;

@@ -12,16 +12,15 @@ namespace UnityEngine
             extents = size * 0.5f;
         }
 
-        public Vector3 size => extents * 2f;
         public Vector3 min => center - extents;
         public Vector3 max => center + extents;
 
         // Grows the box just enough to hold the point.
         public void Encapsulate(Vector3 p)
         {
-            Vector3 lo = min, hi = max;
-            lo = new Vector3(Mathf.Min(lo.x, p.x), Mathf.Min(lo.y, p.y), Mathf.Min(lo.z, p.z));
-            hi = new Vector3(Mathf.Max(hi.x, p.x), Mathf.Max(hi.y, p.y), Mathf.Max(hi.z, p.z));
+            Vector3 a = min, b = max;
+            Vector3 lo = new Vector3(Mathf.Min(a.x, p.x), Mathf.Min(a.y, p.y), Mathf.Min(a.z, p.z));
+            Vector3 hi = new Vector3(Mathf.Max(b.x, p.x), Mathf.Max(b.y, p.y), Mathf.Max(b.z, p.z));
             center = (lo + hi) * 0.5f;
             extents = (hi - lo) * 0.5f;
         }

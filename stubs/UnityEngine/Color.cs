@@ -1,5 +1,4 @@
 // Stand-in for the Unity engine (not Unity's code): Color (float RGBA) and Color32 (byte RGBA).
-using System;
 using System.Globalization;
 
 namespace UnityEngine
@@ -63,11 +62,5 @@ namespace UnityEngine
         }
 
         public static implicit operator Color(Color32 c) => new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
-
-        public static implicit operator Color32(Color c) => new Color32(ToByte(c.r), ToByte(c.g), ToByte(c.b), ToByte(c.a));
-
-        private static byte ToByte(float f) => (byte)Math.Round(Mathf.Clamp01(f) * 255f);
-
-        public override string ToString() => string.Format("RGBA({0}, {1}, {2}, {3})", r, g, b, a);
     }
 }

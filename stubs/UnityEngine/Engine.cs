@@ -18,11 +18,14 @@ namespace UnityEngine
         private static string pendingScene;
         internal static string activeScene = "";
         internal static bool quitRequested;
+        private static bool quitSent;
 
         /// <summary>Fixed physics step, run from FixedUpdate; set by the physics part.</summary>
         internal static Action PhysicsStep;
 
         public static bool QuitRequested => quitRequested;
+        /// <summary>Application.Quit took effect: OnApplicationQuit went to every behaviour.</summary>
+        public static bool HasQuit => quitSent;
 
         public static void RegisterScene(string name, Action build) => sceneBuilders[name] = build;
 
@@ -46,7 +49,8 @@ namespace UnityEngine
         {
             string name = pendingScene;
             pendingScene = null;
-            foreach (GameObject go in Objects.Where(g => g.transform.parent == null && !g.keepOnLoad).ToList())
+            // the latest first, so objects go before those they were built on
+            foreach (GameObject go in Objects.Where(g => g.transform.parent == null && !g.keepOnLoad).Reverse().ToList())
             {
                 go.DestroyNow();
             }
@@ -93,10 +97,12 @@ namespace UnityEngine
             {
                 LoadPendingScene(true);
             }
+            if (quitRequested && !quitSent)
+            {
+                quitSent = true;
+                Broadcast("OnApplicationQuit");
+            }
         }
-
-        /// <summary>Application.Quit's end: OnApplicationQuit to every behaviour.</summary>
-        public static void Quit() => Broadcast("OnApplicationQuit");
 
         public static void Broadcast(string message, params object[] args)
         {

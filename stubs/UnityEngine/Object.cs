@@ -179,6 +179,10 @@ namespace UnityEngine
             {
                 return mapped;
             }
+            if (value is Events.UnityEvent unityEvent)
+            {
+                return unityEvent.Copy(v => Remap(v, map));
+            }
             if (value is Array array)
             {
                 Array copy = Array.CreateInstance(array.GetType().GetElementType(), array.Length);

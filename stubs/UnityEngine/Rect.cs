@@ -1,6 +1,4 @@
 // Stand-in for the Unity engine (not Unity's code): Rect, a 2D rectangle from position and size.
-using System.Globalization;
-
 namespace UnityEngine
 {
     public struct Rect
@@ -27,8 +25,5 @@ namespace UnityEngine
 
         // Min edges inside, max edges outside.
         public bool Contains(Vector2 p) => p.x >= xMin && p.x < xMax && p.y >= yMin && p.y < yMax;
-
-        public override string ToString() =>
-            string.Format(CultureInfo.InvariantCulture, "(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", x, y, width, height);
     }
 }

@@ -1,6 +1,9 @@
 // Stand-in for the Unity engine (not Unity's code): cameras, renderers, textures, audio and animation. Nothing is drawn or
 // played: these keep their state and do nothing else.
+using System;
 using System.Collections;
+using System.IO;
+using System.IO.Compression;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -181,6 +184,59 @@ namespace UnityEngine
         }
 
         public Color32[] GetPixels32() => (Color32[])pixels.Clone();
+
+        /// <summary>Reads an 8-bit RGB or RGBA PNG (not interlaced); row 0 of the pixels is the image's bottom row.</summary>
+        public bool LoadImage(byte[] data)
+        {
+            var idat = new MemoryStream();
+            int colorType = 0;
+            for (int pos = 8; pos < data.Length;)
+            {
+                int length = data[pos] << 24 | data[pos + 1] << 16 | data[pos + 2] << 8 | data[pos + 3];
+                string type = System.Text.Encoding.ASCII.GetString(data, pos + 4, 4);
+                if (type == "IHDR")
+                {
+                    width = data[pos + 10] << 8 | data[pos + 11];
+                    height = data[pos + 14] << 8 | data[pos + 15];
+                    colorType = data[pos + 17];
+                }
+                else if (type == "IDAT")
+                {
+                    idat.Write(data, pos + 8, length);
+                }
+                pos += length + 12;
+            }
+            int bpp = colorType == 6 ? 4 : 3;
+            int stride = width * bpp;
+            var raw = new MemoryStream();
+            idat.Position = 2; // the zlib header; DeflateStream reads the rest
+            using (var inflate = new DeflateStream(idat, CompressionMode.Decompress))
+            {
+                inflate.CopyTo(raw);
+            }
+            byte[] src = raw.ToArray();
+            var prev = new byte[stride];
+            pixels = new Color32[width * height];
+            for (int y = 0; y < height; y++)
+            {
+                int filter = src[y * (stride + 1)];
+                var row = new byte[stride];
+                for (int x = 0; x < stride; x++)
+                {
+                    int a = x >= bpp ? row[x - bpp] : 0, b = prev[x], c = x >= bpp ? prev[x - bpp] : 0;
+                    int p = a + b - c, pa = Math.Abs(p - a), pb = Math.Abs(p - b), pc = Math.Abs(p - c);
+                    int predictor = filter == 1 ? a : filter == 2 ? b : filter == 3 ? (a + b) / 2
+                        : filter == 4 ? (pa <= pb && pa <= pc ? a : pb <= pc ? b : c) : 0;
+                    row[x] = (byte)(src[y * (stride + 1) + 1 + x] + predictor);
+                }
+                for (int x = 0; x < width; x++)
+                {
+                    pixels[(height - 1 - y) * width + x] = new Color32(row[x * bpp], row[x * bpp + 1], row[x * bpp + 2], bpp == 4 ? row[x * bpp + 3] : (byte)255);
+                }
+                prev = row;
+            }
+            return true;
+        }
         public void SetPixels32(Color32[] colors) => pixels = (Color32[])colors.Clone();
         public void Apply() { }
     }

@@ -10,7 +10,7 @@ namespace UnityEngine.Events
 
     public class UnityEvent
     {
-        private readonly List<UnityAction> listeners = new List<UnityAction>();
+        private List<UnityAction> listeners = new List<UnityAction>();
         public void AddListener(UnityAction call) => listeners.Add(call);
         public void RemoveListener(UnityAction call) => listeners.Remove(call);
         public void RemoveAllListeners() => listeners.Clear();
@@ -20,6 +20,33 @@ namespace UnityEngine.Events
             {
                 call();
             }
+        }
+
+        /// <summary>Instantiate's copy: each call is bound to the copy of its target (or of the lambda's captures).</summary>
+        internal UnityEvent Copy(Func<object, object> remap)
+        {
+            var copy = (UnityEvent)MemberwiseClone();
+            copy.listeners = new List<UnityAction>();
+            foreach (UnityAction call in listeners)
+            {
+                copy.listeners.Add(call.Target == null ? call
+                    : (UnityAction)Delegate.CreateDelegate(typeof(UnityAction), CopyTarget(call.Target, remap), call.Method));
+            }
+            return copy;
+        }
+
+        private static object CopyTarget(object target, Func<object, object> remap)
+        {
+            if (target == null || !target.GetType().IsDefined(typeof(System.Runtime.CompilerServices.CompilerGeneratedAttribute), false))
+            {
+                return remap(target);
+            }
+            object closure = System.Runtime.Serialization.FormatterServices.GetUninitializedObject(target.GetType());
+            foreach (var f in target.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+            {
+                f.SetValue(closure, CopyTarget(f.GetValue(target), remap));
+            }
+            return closure;
         }
     }
 }
@@ -53,7 +80,8 @@ namespace UnityEngine.UI
     public class Button : Selectable
     {
         public class ButtonClickedEvent : UnityEvent { }
-        public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+        [SerializeField] private ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
+        public ButtonClickedEvent onClick { get => m_OnClick; set => m_OnClick = value; }
     }
 
     public sealed class Canvas : Behaviour
@@ -68,7 +96,8 @@ namespace TMPro
 
     public class TMP_Text : UnityEngine.UI.Graphic
     {
-        public string text { get; set; } = "";
+        [SerializeField] private string m_text = "";
+        public string text { get => m_text; set => m_text = value; }
         public float fontSize = 36f;
     }
 
@@ -76,7 +105,8 @@ namespace TMPro
 
     public class TMP_InputField : UnityEngine.UI.Selectable
     {
-        public string text { get; set; } = "";
+        [SerializeField] private string m_Text = "";
+        public string text { get => m_Text; set => m_Text = value; }
         public int characterLimit;
     }
 }

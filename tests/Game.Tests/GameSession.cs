@@ -1,0 +1,68 @@
+using System;
+using System.IO;
+using System.Text;
+using HostProgram;
+using UnityEngine;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// One start of the game, as the start program runs it, in an AppDomain of its own so that every session begins
+    /// with fresh static state. Frames follow each other at once, with a short pause for the backend's threads.
+    /// </summary>
+    public sealed class GameSession : IDisposable
+    {
+        private readonly AppDomain domain;
+        private readonly Remote remote;
+        public readonly string DataFolder;
+
+        public GameSession(string dataFolder = null, string backendUrl = "http://127.0.0.1:9/rest.php")
+        {
+            DataFolder = dataFolder ?? Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+            string bin = Path.GetDirectoryName(typeof(GameSession).Assembly.Location);
+            domain = AppDomain.CreateDomain("game", null, new AppDomainSetup { ApplicationBase = bin });
+            remote = (Remote)domain.CreateInstanceAndUnwrap(typeof(Remote).Assembly.FullName, typeof(Remote).FullName);
+            remote.Start(DataFolder, backendUrl);
+        }
+
+        /// <summary>Runs the commands of the start program; returns what they print.</summary>
+        public string Run(params string[] commands) => remote.Run(commands);
+
+        /// <summary>Everything the game logged so far.</summary>
+        public string Log => remote.Log;
+
+        public bool QuitRequested => remote.QuitRequested;
+
+        /// <summary>Runs a lambda that captures nothing inside the game's domain, e.g. to read its state.</summary>
+        public object Call(Func<object> read) => remote.Call(read);
+
+        public void Dispose() => AppDomain.Unload(domain);
+
+        public sealed class Remote : MarshalByRefObject
+        {
+            private readonly StringBuilder log = new StringBuilder();
+            private Host host;
+
+            public void Start(string dataFolder, string backendUrl)
+            {
+                Debug.Logged += line => { lock (log) log.AppendLine(line); };
+                host = new Host(dataFolder, backendUrl, false);
+            }
+
+            public string Run(string[] commands)
+            {
+                var output = new StringBuilder();
+                foreach (string command in commands)
+                {
+                    output.Append(host.Execute(command));
+                }
+                return output.ToString();
+            }
+
+            public string Log { get { lock (log) return log.ToString(); } }
+            public bool QuitRequested => Engine.QuitRequested;
+            public object Call(Func<object> read) => read();
+            public override object InitializeLifetimeService() => null;
+        }
+    }
+}
