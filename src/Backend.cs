@@ -1038,9 +1038,12 @@ internal static class Backend
 		defaultThreadPriority = priority;
 		lock (runningThreads)
 		{
+			// Finished threads stay tracked until their deadline; setting their priority aborts
+			// the process under Mono.
 			foreach (var runningThread in runningThreads.Keys)
 			{
-				runningThread.Priority = priority;
+				if (runningThread.IsAlive)
+					runningThread.Priority = priority;
 			}
 		}
 	}

@@ -58,9 +58,9 @@ public static class StartScreenScene
         for (int i = 0; i < toggles.Length; i++)
         {
             newGUI.settingButtonImgs[i] = toggles[i].image;
-            newGUI.settingsBtnLabels[i] = SceneBuilder.Text("Label", toggles[i].transform);
+            newGUI.settingsBtnLabels[i] = SceneBuilder.Text(toggles[i].name + "Label", toggles[i].transform);
         }
-        newGUI.controlBtnLabel = SceneBuilder.Text("Label", SceneBuilder.Button("ToggleControls", settings, newGUI.ToggleControls).transform);
+        newGUI.controlBtnLabel = SceneBuilder.Text("ToggleControlsLabel", SceneBuilder.Button("ToggleControls", settings, newGUI.ToggleControls).transform);
         newGUI.nameChangeLabel = SceneBuilder.Text("NameLabel", settings);
         newGUI.playerID = SceneBuilder.Text("PlayerID", settings);
         SceneBuilder.Button("OpenPrivacyPolicy", settings, newGUI.OpenPrivacyPolicy);
@@ -89,7 +89,7 @@ public static class StartScreenScene
             SceneBuilder.Button("SwitchToAllTime", highscore, newGUI.SwitchToAllTime).image
         };
         newGUI.showResultsBtn = SceneBuilder.Button("ToggleLast", highscore, newGUI.ToggleLast);
-        SceneBuilder.Text("Label", newGUI.showResultsBtn.transform);
+        SceneBuilder.Text("ToggleLastLabel", newGUI.showResultsBtn.transform).gameObject.AddComponent<ReplaceKey>().keyName = "highscore/showLast";
         SceneBuilder.Button("HideHighscore", highscore, newGUI.HideHighscore);
         newGUI.scorePrefab = ScoreRowPrefab("ScoreRow", prefabs);
         newGUI.playerScorePrefab = ScoreRowPrefab("PlayerScoreRow", prefabs);

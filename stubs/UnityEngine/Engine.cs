@@ -20,8 +20,8 @@ namespace UnityEngine
         internal static bool quitRequested;
         private static bool quitSent;
 
-        /// <summary>Fixed physics step, run from FixedUpdate; set by the physics part.</summary>
-        internal static Action PhysicsStep;
+        /// <summary>Fixed physics step, run after FixedUpdate: contacts and collision messages (Physics.cs).</summary>
+        internal static Action PhysicsStep = Physics.Step;
 
         public static bool QuitRequested => quitRequested;
         /// <summary>Application.Quit took effect: OnApplicationQuit went to every behaviour.</summary>
