@@ -932,7 +932,8 @@ public sealed class ArcadeGameMode : GameMode
 			case ArcadeModeState.Intro:
 				break;
 			case ArcadeModeState.DroneSelection:
-				newGUI.OpenDroneSelection();
+				// Leaving the state closes the panel it opened.
+				newGUI.CloseDroneSelection();
 				break;
 			case ArcadeModeState.Play:
 				break;
@@ -950,7 +951,8 @@ public sealed class ArcadeGameMode : GameMode
 				player.Unfreeze();
 				break;
 			case ArcadeModeState.AskReallyQuit:
-				newGUI.OpenReallyQuit();
+				// Leaving the state closes the panel it opened.
+				newGUI.CloseReallyQuit();
 				player.Unfreeze();
 				break;
 		}
@@ -1091,9 +1093,9 @@ public sealed class ArcadeGameMode : GameMode
 				this.onManualQuitGame();
 				break;
 			case ArcadeModeState.Play:
-				// Back during play opens the gun menu from the GUI; gunMenu_OnOpened then moves
-				// the state to GunSelection.
-				this.newGUI.OpenGunSelection();
+				// Back during play enters GunSelection, which opens LevelGUI's gun panel; no
+				// legacy window raises gunMenu_OnOpened for it.
+				this.setState_GunSelection();
 				break;
 			case ArcadeModeState.GunSelection:
 				this.setState_AskReallyQuit();

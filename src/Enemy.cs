@@ -10,7 +10,8 @@ public sealed class Enemy : MonoBehaviour {
 	public float dropLoot = 1f;
 	public float dyingAge = 5f;
 	[HideInInspector]
-	public float hitpoints = 5;
+	// Stored obfuscated, as Hitpoints reads it.
+	public float hitpoints = Utils.Obfuscate(5f);
 	internal int level = 1;
 	internal int score;
 	public int killPoints = 1;

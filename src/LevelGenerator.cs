@@ -49,7 +49,8 @@ public abstract class LevelGenerator : MonoBehaviour {
         List<KeyValuePair<int, Loot>> availableChances = new List<KeyValuePair<int, Loot>>();
         int range = 0;
         foreach (Loot loot in preconfiguredLootInstances) {
-            int currChance = loot.GetCurrentChanceOfDrop();
+            // Loot not yet allowed weighs nothing, so the roll below cannot loop forever on it.
+            int currChance = isDropAllowedYet(loot) ? loot.GetCurrentChanceOfDrop() : 0;
             availableChances.Add(new KeyValuePair<int, Loot>(currChance, loot));
             range += currChance;
         }

@@ -34,16 +34,19 @@ public sealed class Player : MonoBehaviour
 	}
 	
 	[HideInInspector]
-	public float maxStructurePoints = 120f;
+	// Stored obfuscated, as MaxStructurePoints reads it.
+	public float maxStructurePoints = Utils.Obfuscate(120f);
 	
 	[HideInInspector]
 	public float shieldPoints;
 	
 	[HideInInspector]
-	public float maxShieldPoints = 30f;
+	// Stored obfuscated, as MaxShieldPoints reads it.
+	public float maxShieldPoints = Utils.Obfuscate(30f);
 	
 	[HideInInspector]
-	public float minShieldPoints = -10f;
+	// Stored obfuscated, as MinShieldPoints reads it.
+	public float minShieldPoints = Utils.Obfuscate(-10f);
 	
 	public float shieldRegenerationSpeed = 5.0f;
 	

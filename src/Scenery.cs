@@ -8,7 +8,9 @@ public sealed class Scenery : PoolableObject
     public float topPadding = 1f;
     public float bottomPadding = 1f;
     [HideInInspector]
-    public float bottomVisibilityBound = float.NaN;
+    // Nothing computes it, and NaN made every scheduled spawn time NaN: the pivot counts as the
+    // lower visible edge.
+    public float bottomVisibilityBound = 0f;
     public int zLayer = 1;
 
     public Rect spawnRectangle = new Rect(0, 0, 0, 0);

@@ -36,6 +36,7 @@ namespace HostProgram
             }
             Engine.RegisterScene(AppStateHolder.SplashSceneName, SplashScreenScene.Build);
             Engine.RegisterScene(AppStateHolder.StartSceneName, StartScreenScene.Build);
+            Engine.RegisterScene(AppStateHolder.LevelName, LevelScene.Build);
             Engine.Start(AppStateHolder.SplashSceneName);
             Engine.Broadcast("OnApplicationFocus", true);
         }

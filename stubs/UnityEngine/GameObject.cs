@@ -83,7 +83,7 @@ namespace UnityEngine
             return c;
         }
 
-        internal void RemoveComponent(Component c)
+        internal void RemoveComponent(Component c, bool detach = true)
         {
             if (c is Behaviour b && b.isActiveAndEnabled)
             {
@@ -94,8 +94,11 @@ namespace UnityEngine
                 Engine.Send(b2, "OnDestroy");
             }
             (c as MonoBehaviour)?.StopAllCoroutines();
-            c.destroyed = true;
-            components.Remove(c);
+            if (detach)
+            {
+                c.destroyed = true;
+                components.Remove(c);
+            }
         }
 
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
@@ -168,9 +171,13 @@ namespace UnityEngine
             {
                 child.gameObject.DestroyNow();
             }
-            foreach (Component c in components.Skip(1).Reverse().ToList())
+            // as in Unity, each component gets its messages while the others are still attached
+            List<Component> attached = components.Skip(1).Reverse().ToList();
+            attached.ForEach(c => RemoveComponent(c, false));
+            foreach (Component c in attached)
             {
-                RemoveComponent(c);
+                c.destroyed = true;
+                components.Remove(c);
             }
             transform.parent?.children.Remove(transform);
             transform.destroyed = true;

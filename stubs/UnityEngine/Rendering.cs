@@ -293,18 +293,28 @@ namespace UnityEngine
 
     public sealed class Animation : Behaviour, IEnumerable
     {
-        private readonly Dictionary<string, AnimationState> states = new Dictionary<string, AnimationState>();
+        // The clips and their names are serialized, so a copy made by Instantiate has them too; states are each object's own.
+        [SerializeField] private List<AnimationClip> clips = new List<AnimationClip>();
+        [SerializeField] private List<string> clipNames = new List<string>();
+        private Dictionary<string, AnimationState> states;
         public AnimationClip clip;
         public bool playAutomatically = true;
         public bool isPlaying { get; private set; }
 
-        public AnimationState this[string name] => states.TryGetValue(name, out AnimationState s) ? s : null;
-        public IEnumerator GetEnumerator() => states.Values.ToList().GetEnumerator();
-        public int GetClipCount() => states.Count;
-        public void AddClip(AnimationClip clip, string newName) => states[newName] = new AnimationState { name = newName, clip = clip };
+        private Dictionary<string, AnimationState> States =>
+            states ?? (states = clipNames.Select((n, i) => new AnimationState { name = n, clip = clips[i] }).ToDictionary(s => s.name));
+        public AnimationState this[string name] => States.TryGetValue(name, out AnimationState s) ? s : null;
+        public IEnumerator GetEnumerator() => States.Values.ToList().GetEnumerator();
+        public int GetClipCount() => States.Count;
+        public void AddClip(AnimationClip clip, string newName)
+        {
+            clips.Add(clip);
+            clipNames.Add(newName);
+            States[newName] = new AnimationState { name = newName, clip = clip };
+        }
         public AnimationClip GetClip(string name) => this[name]?.clip;
         public bool Play() => isPlaying = clip != null;
-        public bool Play(string animation) => isPlaying = states.ContainsKey(animation);
+        public bool Play(string animation) => isPlaying = States.ContainsKey(animation);
         public void PlayQueued(string animation) => Play(animation);
         public void Stop() => isPlaying = false;
         public void Sample() { }

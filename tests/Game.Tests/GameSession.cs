@@ -33,10 +33,30 @@ namespace Game.Tests
 
         public bool QuitRequested => remote.QuitRequested;
 
+        /// <summary>Lets the game run until the condition holds, at most the given seconds of game time.</summary>
+        public bool WaitFor(Func<bool> condition, float seconds = 15f)
+        {
+            for (float waited = 0f; !condition(); waited += 0.25f)
+            {
+                if (waited > seconds)
+                {
+                    return false;
+                }
+                Run("wait 0.25");
+            }
+            return true;
+        }
+
         /// <summary>Runs a lambda that captures nothing inside the game's domain, e.g. to read its state.</summary>
         public object Call(Func<object> read) => remote.Call(read);
 
-        public void Dispose() => AppDomain.Unload(domain);
+        public void Dispose()
+        {
+            // an unload held up by a thread stuck in the network finishes in the background
+            var unload = new System.Threading.Thread(() => AppDomain.Unload(domain)) { IsBackground = true };
+            unload.Start();
+            unload.Join(10000);
+        }
 
         public sealed class Remote : MarshalByRefObject
         {
