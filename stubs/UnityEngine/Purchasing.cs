@@ -96,10 +96,10 @@ namespace UnityEngine.Purchasing
                     metadata = new ProductMetadata { localizedPriceString = prices[i % prices.Length] }
                 });
             }
-            listener.OnInitialized(controller, null);
+            listener.OnInitialized(controller, controller);
         }
 
-        private sealed class StoreController : IStoreController
+        private sealed class StoreController : IStoreController, IExtensionProvider
         {
             private readonly IStoreListener listener;
             public ProductCollection products { get; } = new ProductCollection();

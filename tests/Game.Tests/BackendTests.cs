@@ -68,7 +68,7 @@ namespace Game.Tests
                 server.QueueMessage(1, "VERSION_INCOMPATIBLE", "");
                 game.Run("wait 3");
                 Assert.True(game.WaitFor(() => (int)game.Call(() => PersistentState.Instance.Premium) == 50));
-                Assert.Equal("Comet", game.Call(() => PersistentState.Instance.Name));
+                Assert.True(game.WaitFor(() => (string)game.Call(() => PersistentState.Instance.Name) == "Comet"));
                 Assert.True(game.WaitFor(() => game.Run("screen").Contains("PLEASE UPDATE THE GAME")));
                 Assert.True(game.WaitFor(() => server.PendingMessages(1).Count == 1));
                 Assert.Contains("50", game.Run("screen"));
