@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Text;
+using BackendStandIn;
 using HostProgram;
 using UnityEngine;
 
@@ -83,6 +84,26 @@ namespace Game.Tests
             public bool QuitRequested => Engine.QuitRequested;
             public object Call(Func<object> read) => read();
             public override object InitializeLifetimeService() => null;
+        }
+    }
+
+    /// <summary>A test that starts on the start screen, online with the backend stand-in.</summary>
+    public abstract class OnlineStartScreenTest : IDisposable
+    {
+        protected readonly BackendServer server = new BackendServer { Log = null };
+        protected readonly GameSession game;
+
+        protected OnlineStartScreenTest()
+        {
+            game = new GameSession(null, server.Url);
+            game.Run("wait 3.5");
+            Xunit.Assert.True(game.WaitFor(() => game.Run("screen").Contains("button ShowHighscore\n")));
+        }
+
+        public void Dispose()
+        {
+            game.Dispose();
+            server.Dispose();
         }
     }
 }

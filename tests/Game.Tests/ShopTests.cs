@@ -1,29 +1,12 @@
 using System;
-using BackendStandIn;
 using UnityEngine.Purchasing;
 using Xunit;
 
 namespace Game.Tests
 {
     /// <summary>J6 buying premium: the store stand-in answers unpaid unless the test itself makes it pay.</summary>
-    public class ShopTests : IDisposable
+    public class ShopTests : OnlineStartScreenTest
     {
-        private readonly BackendServer server = new BackendServer { Log = null };
-        private readonly GameSession game;
-
-        public ShopTests()
-        {
-            game = new GameSession(null, server.Url);
-            game.Run("wait 3.5");
-            Assert.True(game.WaitFor(() => game.Run("screen").Contains("button ShowHighscore\n")));
-        }
-
-        public void Dispose()
-        {
-            game.Dispose();
-            server.Dispose();
-        }
-
         [Fact]
         public void UnpaidPurchaseCreditsNothing()
         {

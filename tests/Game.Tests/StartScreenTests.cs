@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using BackendStandIn;
 using UnityEngine;
 using Object = UnityEngine.Object;
 using Xunit;
@@ -8,24 +7,8 @@ using Xunit;
 namespace Game.Tests
 {
     /// <summary>J2 settings, J3 help, J4 highscores and J5 change name, through NewGUI's buttons and the backend stand-in.</summary>
-    public class StartScreenTests : IDisposable
+    public class StartScreenTests : OnlineStartScreenTest
     {
-        private readonly BackendServer server = new BackendServer { Log = null };
-        private readonly GameSession game;
-
-        public StartScreenTests()
-        {
-            game = new GameSession(null, server.Url);
-            game.Run("wait 3.5");
-            Assert.True(game.WaitFor(() => game.Run("screen").Contains("button ShowHighscore\n")));
-        }
-
-        public void Dispose()
-        {
-            game.Dispose();
-            server.Dispose();
-        }
-
         [Fact]
         public void SettingsTogglesPersistAndRelabel()
         {
