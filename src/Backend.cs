@@ -138,6 +138,19 @@ internal static class Backend
 
 	internal static bool GetCoupon(GetCouponCompletedHandler onDone)
 	{
+		// Was an empty body: asks for the player's coupon like its neighbours ask for their data.
+		if (string.IsNullOrEmpty(PersistentState.Instance.InstallId))
+			return false;
+
+		requestSecure(new Uri(BackendUrl), "POST", Method_GetCoupon + "&_installId=" + PersistentState.Instance.InstallId, req =>
+			{
+				Coupon coupon;
+				bool success = parseCouponInfoFromResponse(req, out coupon);
+				if (onDone != null)
+					AppStateHolder.Instance.PostForMainThread(() => onDone(success, coupon));
+			}
+		);
+
 		return true;
 	}
 
@@ -272,8 +285,21 @@ internal static class Backend
 
 	private static bool parseCouponInfoFromResponse(OffscreenHttpRequest req, out Coupon coupon)
 	{
+		// Was an empty body: an ok answer carries the code, the expiry in unix seconds and the
+		// amount, and raises OnCouponReceived like the league's answer raises its event.
 		coupon = null;
-		return false;
+		if (req.Status != HttpStatusCode.OK || !responseIsOkay(req))
+			return false;
+
+		var xml = req.ProcessedResponseBody as XmlDocument;
+		var received = coupon = new Coupon(xml.SelectSingleNode("/nodes/response/code").InnerText,
+			Utils.GetDateTimeFromTimestamp(xml.SelectSingleNode("/nodes/response/expiry").InnerText),
+			float.Parse(xml.SelectSingleNode("/nodes/response/amount").InnerText, System.Globalization.CultureInfo.InvariantCulture));
+
+		if (OnCouponReceived != null)
+			AppStateHolder.Instance.PostForMainThread(() => OnCouponReceived(true, received));
+
+		return true;
 	}
 
 	private static bool parseHighscoreListFromResponse(OffscreenHttpRequest req)

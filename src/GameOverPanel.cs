@@ -97,9 +97,8 @@ public class GameOverPanel : MonoBehaviour
 		// Shows up to two rows above and below the player: at index 5 that means rows 3 to 7, at
 		// index 0 rows 0 to 2. When the player is missing, the index -1 gives rows 0 to 1.
 		int startIdx = Mathf.Max(0, playerPosition-2);
-		// Reads HighscoreLeague even when HasHighscoreLeague is false, so the list must not be
-		// null.
-		int endIdx = Mathf.Min(Backend.HighscoreLeague.Count-1, playerPosition+2);
+		// Without a league (offline) the list is null: no rows.
+		int endIdx = Backend.HasHighscoreLeague ? Mathf.Min(Backend.HighscoreLeague.Count-1, playerPosition+2) : -1;
 
 		// Fill the container with remote highscores
 		for (int i=startIdx; i<=endIdx; i++)

@@ -2,15 +2,16 @@ using System.Linq;
 using UnityEngine;
 
 /// <summary>
-/// What a run spawns, in its plainest form: the player's three gun sets and their shots, the drone
-/// prototypes, one enemy kind with its gun and flight, the wave and the scenery that the tables
-/// under Resources name (registered under their paths), and blank effects. Prefabs are built under
-/// the scene's inactive prefab holder.
+/// What a run spawns, in its plainest form: the player's three gun sets of two levels each and
+/// their shots, the drone prototypes, one enemy kind with its gun and flight, the wave and the
+/// scenery that the tables under Resources name (registered under their paths), one loot prefab per
+/// Loot class, and blank effects. Prefabs are built under the scene's inactive prefab holder.
 /// </summary>
 internal sealed class LevelContent
 {
     internal readonly GunSetConfiguration[] GunSets;
     internal readonly Drone[] Drones;
+    internal readonly Loot[] Loots;
 
     private readonly Transform prefabs;
 
@@ -19,11 +20,12 @@ internal sealed class LevelContent
         this.prefabs = prefabs;
 
         ChargeConfiguration shot = Shot("PlayerShot", 5f, 20f);
+        ChargeConfiguration heavyShot = Shot("HeavyShot", 20f, 15f);
         GunSets = new[]
         {
-            GunSet("Blaster", Gun("Blaster", 0.1f, shot, 0f)),
-            GunSet("Spread", Gun("Spread", 0.15f, shot, -0.3f, 0.3f)),
-            GunSet("Heavy", Gun("Heavy", 0.3f, Shot("HeavyShot", 20f, 15f), 0f))
+            GunSet("Blaster", Gun("Blaster", 0.1f, shot, 0f), Gun("Blaster2", 0.1f, shot, -0.15f, 0.15f)),
+            GunSet("Spread", Gun("Spread", 0.15f, shot, -0.3f, 0.3f), Gun("Spread2", 0.15f, shot, -0.4f, 0f, 0.4f)),
+            GunSet("Heavy", Gun("Heavy", 0.3f, heavyShot, 0f), Gun("Heavy2", 0.2f, heavyShot, 0f))
         };
 
         var phoenix = Node("PhoenixDrone", prefabs).AddComponent<PhoenixDrone>();
@@ -72,6 +74,29 @@ internal sealed class LevelContent
         rock.spawnRectangle = new Rect(-3f, 0f, 6f, 1f);
         Resources.Register("Scenery/" + rock.name, rock);
         Resources.Register("Scenery Background Textures/Backplane", new Texture2D(1, 1));
+
+        var heal = LootPrefab<PowerUp_HealStructure>("PowerUp_HealStructure");
+        heal.pickUpEffect = Effect("HealEffect");
+        var temporaryGun = LootPrefab<PowerUp_TemporaryGun>("PowerUp_TemporaryGun");
+        temporaryGun.configuration = Gun("Burst", 0.05f, shot, -0.3f, 0f, 0.3f);
+        temporaryGun.guaranteedDropId = "Burst";
+        // per gun-set level; the top level drops no further upgrade
+        var weaponUp = LootPrefab<WeaponUp_Temporary>("WeaponUp_Temporary");
+        weaponUp.chancesOfDropPerLevel = new[] { 300, 0 };
+        weaponUp.minKillsBeforeDropPerLevel = new[] { 10, 0 };
+        weaponUp.maxKillsBeforeDropPerLevel = new[] { 100, 0 };
+        // icon ids index LevelGUI's consumable sprites, 0 being none
+        var emp = LootPrefab<Consumable_Emp>("Consumable_Emp");
+        emp.iconID = 1;
+        emp.empEffect = Effect("EmpEffect");
+        emp.enemyEffect = Effect("EmpHitEffect");
+        emp.empMovement = Flight("EmpDrift", new Vector3(0f, -1f, 0f), MovementRules.HasVelocityWorld);
+        var nuke = LootPrefab<Consumable_Nuke>("Consumable_Nuke");
+        nuke.iconID = 2;
+        nuke.effect = Effect("NukeEffect");
+        var superShield = LootPrefab<Consumable_SuperShield>("Consumable_SuperShield");
+        superShield.iconID = 3;
+        Loots = new Loot[] { LootPrefab<PowerUp_Continue>("PowerUp_Continue"), heal, temporaryGun, weaponUp, emp, nuke, superShield };
     }
 
     /// <summary>
@@ -93,6 +118,24 @@ internal sealed class LevelContent
         rankUp.RankUpAnimation = new AnimationClip { name = "RankUp" };
         effect.gameObject.AddComponent<Animation>().AddClip(rankUp.RankUpAnimation, rankUp.RankUpAnimation.name);
         return effect;
+    }
+
+    /// <summary>
+    /// A loot marker on the Loot layer that the player's body meets: it drifts down the playfield
+    /// and goes once it has left it.
+    /// </summary>
+    private T LootPrefab<T>(string name) where T : Loot
+    {
+        GameObject loot = Node(name, prefabs);
+        loot.layer = LayerMask.NameToLayer("Loot");
+        loot.AddComponent<SphereCollider>();
+        loot.AddComponent<ColliderControl>().objectRoot = loot;
+        var drift = loot.AddComponent<MoveOverTime>();
+        drift.yMinSpeed = drift.yMaxSpeed = -2f;
+        loot.AddComponent<DestroyOnLeavingPlayfield>();
+        var component = loot.AddComponent<T>();
+        component.GetComponent<LifetimeEvents>().visibilityReference = loot.AddComponent<MeshRenderer>();
+        return component;
     }
 
     /// <summary>
@@ -136,13 +179,18 @@ internal sealed class LevelContent
         return gun;
     }
 
-    private static GunSetConfiguration GunSet(string name, GunConfiguration gun)
+    /// <summary>
+    /// A gun set with one gun per level and the visual its weapon-upgrade loot shows.
+    /// </summary>
+    private GunSetConfiguration GunSet(string name, params GunConfiguration[] gunPerLevel)
     {
         var set = ScriptableObject.CreateInstance<GunSetConfiguration>();
         set.name = name;
         set.persistenceId = name;
         set.Icon = new Texture2D(1, 1);
-        set.configurationsPerLevel = new[] { gun };
+        set.configurationsPerLevel = gunPerLevel;
+        set.temporaryUpgradeVisual = Node(name + "Upgrade", prefabs);
+        set.temporaryUpgradeVisual.AddComponent<MeshRenderer>();
         return set;
     }
 

@@ -32,6 +32,11 @@ public static class LevelScene
         SceneBuilder.Create<FPSTracker>("FPSTracker", gui.transform);
         gui.ConsumableIconAnimation = SceneBuilder.Create<Animation>("ConsumableIconAnimation", gui.transform);
         gui.ConsumableIconAnimation.gameObject.AddComponent<MeshRenderer>();
+        // a clip per consumable, named as Player.SetConsumable names it
+        foreach (string consumable in new[] { "Emp", "Nuke", "SuperShield" })
+        {
+            gui.ConsumableIconAnimation.AddClip(new AnimationClip { name = consumable }, consumable);
+        }
         gui.countdownTickAudio = gui.gameObject.AddComponent<AudioSource>();
         screen.levelGui = gui;
         input.GuiManager = gui;
@@ -42,7 +47,7 @@ public static class LevelScene
         generator.backgroundSceneryPlane = background.gameObject;
         generator.sceneMood = mood;
         generator.AdvancedWaveSpawnTable = "WaveSpawnTableAdvanced";
-        generator.availableLoot = new Loot[0];
+        generator.availableLoot = content.Loots;
         generator.lootPrototypeHolder = LevelContent.Node("LootPrototypes", generator.transform);
         arcade.player = player;
         arcade.gui = gui;
