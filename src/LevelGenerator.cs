@@ -61,8 +61,7 @@ public abstract class LevelGenerator : MonoBehaviour {
         }
 
         // Weighted pick, for example chances 2 and 3 give range 5, rolls 0-1 pick the first and
-        // 2-4 the second. A pick not yet allowed rerolls, so this never returns if every weighted
-        // loot stays blocked.
+        // 2-4 the second. A pick not yet allowed rerolls; such loot weighs nothing above.
         while (true) {
             int randomNumber = Random.Range(0, range);
             foreach (KeyValuePair<int, Loot> pair in availableChances) {
