@@ -28,7 +28,6 @@ namespace UnityEngine
         /// <summary>Decides which input devices the game expects; a desktop with mouse and keyboard unless set.</summary>
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.WindowsEditor;
         public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
-        public static bool isPlaying => true;
 
         public static void Quit()
         {

@@ -16,7 +16,6 @@ namespace UnityEngine
         private static readonly Dictionary<string, Action> sceneBuilders = new Dictionary<string, Action>();
         private static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
         private static string pendingScene;
-        internal static string activeScene = "";
         internal static bool quitRequested;
         private static bool quitSent;
 
@@ -54,7 +53,6 @@ namespace UnityEngine
             {
                 go.DestroyNow();
             }
-            activeScene = name;
             sceneBuilders[name]();
             if (raise)
             {
@@ -248,7 +246,6 @@ namespace UnityEngine
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
         public static float unscaledTime { get; private set; }
-        public static float unscaledDeltaTime { get; private set; }
         public static float realtimeSinceStartup => unscaledTime;
         public static float timeScale { get; set; } = 1f;
         public static float fixedDeltaTime { get; set; } = 0.02f;
@@ -257,7 +254,6 @@ namespace UnityEngine
 
         internal static void Advance(float dt)
         {
-            unscaledDeltaTime = dt;
             unscaledTime += dt;
             deltaTime = dt * timeScale;
             time += deltaTime;
@@ -278,16 +274,11 @@ namespace UnityEngine.SceneManagement
 
     public class AsyncOperation : YieldInstruction
     {
-        public bool isDone { get; internal set; }
     }
 
     public static class SceneManager
     {
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
-
-        public static Scene GetActiveScene() => new Scene { name = Engine.activeScene };
-
-        public static void LoadScene(string name) => Engine.LoadScene(name);
 
         public static AsyncOperation LoadSceneAsync(string name)
         {

@@ -184,15 +184,6 @@ namespace UnityEngine
             destroyed = true;
             Engine.Objects.Remove(this);
         }
-
-        public void SendMessage(string methodName) => SendMessage(methodName, null);
-        public void SendMessage(string methodName, object value)
-        {
-            foreach (Behaviour b in components.OfType<Behaviour>().ToList())
-            {
-                Engine.Send(b, methodName, value);
-            }
-        }
     }
 
     public class Component : Object
@@ -211,8 +202,6 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>() => owner.GetComponentsInChildren<T>();
         public T[] GetComponentsInChildren<T>(bool includeInactive) => owner.GetComponentsInChildren<T>(includeInactive);
         public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => owner.GetComponentsInChildren(type, includeInactive);
-        public bool CompareTag(string other) => owner.tag == other;
-        public void SendMessage(string methodName, object value = null) => owner.SendMessage(methodName, value);
     }
 
     public class Behaviour : Component
@@ -258,8 +247,6 @@ namespace UnityEngine
     {
         internal readonly List<Coroutine> coroutines = new List<Coroutine>();
 
-        public bool useGUILayout { get; set; }
-
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             var c = new Coroutine(this, routine);
@@ -293,8 +280,6 @@ namespace UnityEngine
             yield return new WaitForSeconds(time);
             Engine.Send(this, methodName);
         }
-
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class ScriptableObject : Object

@@ -26,13 +26,12 @@ namespace UnityEngine
         private static readonly HashSet<KeyCode> keysUp = new HashSet<KeyCode>();
         private static readonly HashSet<int> mouseDown = new HashSet<int>();
         private static readonly HashSet<int> mouseUp = new HashSet<int>();
-        private static readonly HashSet<int> mouseHeld = new HashSet<int>();
         private static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
         private static readonly List<Touch> touchList = new List<Touch>();
 
         public static bool simulateMouseWithTouches { get; set; } = true;
         public static Vector3 mousePosition { get; set; }
-        public static string inputString { get; private set; } = "";
+        public static string inputString => "";
         public static Touch[] touches => touchList.ToArray();
         public static int touchCount => touchList.Count;
 
@@ -41,27 +40,14 @@ namespace UnityEngine
         public static bool GetKeyUp(KeyCode key) => keysUp.Contains(key);
         public static bool GetMouseButtonDown(int button) => mouseDown.Contains(button);
         public static bool GetMouseButtonUp(int button) => mouseUp.Contains(button);
-        public static bool GetMouseButton(int button) => mouseHeld.Contains(button);
         public static string[] GetJoystickNames() => new string[0];
 
         // The feeding side: what the host's commands (or a test) press for the next frame.
         public static void PressKey(KeyCode key) => keysDown.Add(key);
         public static void ReleaseKey(KeyCode key) => keysUp.Add(key);
         public static void SetAxis(string axisName, float value) => axes[axisName] = value;
-        public static void Type(string text) => inputString += text;
 
-        public static void MouseButton(int button, bool down)
-        {
-            (down ? mouseDown : mouseUp).Add(button);
-            if (down)
-            {
-                mouseHeld.Add(button);
-            }
-            else
-            {
-                mouseHeld.Remove(button);
-            }
-        }
+        public static void MouseButton(int button, bool down) => (down ? mouseDown : mouseUp).Add(button);
 
         public static void SetTouch(int fingerId, Vector2 position, TouchPhase phase) =>
             touchList.Add(new Touch { fingerId = fingerId, position = position, phase = phase });
@@ -74,7 +60,6 @@ namespace UnityEngine
             mouseDown.Clear();
             mouseUp.Clear();
             touchList.Clear();
-            inputString = "";
         }
     }
 }

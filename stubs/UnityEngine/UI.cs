@@ -12,8 +12,6 @@ namespace UnityEngine.Events
     {
         private List<UnityAction> listeners = new List<UnityAction>();
         public void AddListener(UnityAction call) => listeners.Add(call);
-        public void RemoveListener(UnityAction call) => listeners.Remove(call);
-        public void RemoveAllListeners() => listeners.Clear();
         public void Invoke()
         {
             foreach (UnityAction call in listeners.ToArray())
@@ -98,7 +96,6 @@ namespace TMPro
     {
         [SerializeField] private string m_text = "";
         public string text { get => m_text; set => m_text = value; }
-        public float fontSize = 36f;
     }
 
     public class TextMeshProUGUI : TMP_Text { }
@@ -107,6 +104,5 @@ namespace TMPro
     {
         [SerializeField] private string m_Text = "";
         public string text { get => m_Text; set => m_Text = value; }
-        public int characterLimit;
     }
 }
