@@ -28,14 +28,14 @@ internal sealed class LevelContent
             GunSet("Heavy", Gun("Heavy", 0.3f, heavyShot, 0f), Gun("Heavy2", 0.2f, heavyShot, 0f))
         };
 
-        var phoenix = Node("PhoenixDrone", prefabs).AddComponent<PhoenixDrone>();
-        var spread = Node("SpreadDrone", prefabs).AddComponent<SpreadDrone>();
+        var phoenix = SceneBuilder.Node("PhoenixDrone", prefabs).AddComponent<PhoenixDrone>();
+        var spread = SceneBuilder.Node("SpreadDrone", prefabs).AddComponent<SpreadDrone>();
         spread.GetComponent<TargetSelector>().searchGroups = TargetSelector.SearchGroups.Enemies;
-        Node("Aimer", spread.transform).AddComponent<AimForTarget>().targetProvider = spread.GetComponent<TargetSelector>();
+        SceneBuilder.Node("Aimer", spread.transform).AddComponent<AimForTarget>().targetProvider = spread.GetComponent<TargetSelector>();
         spread.burstCooldownTimePerLevel = new[] { 1f };
         spread.burstPrefabPerLevel = new[] { Effect("SpreadBurst").gameObject };
         spread.damagePerLevel = new[] { 10f };
-        var rocket = Node("RocketDrone", prefabs).AddComponent<RocketDrone>();
+        var rocket = SceneBuilder.Node("RocketDrone", prefabs).AddComponent<RocketDrone>();
         rocket.offsetToPlayer = new Vector3(1f, 0f, 0f);
         Drones = new Drone[] { phoenix, spread, rocket };
         foreach (Drone drone in Drones)
@@ -45,14 +45,14 @@ internal sealed class LevelContent
         }
 
         // One enemy kind: it flies straight down and shoots down at the player.
-        GameObject enemyObject = Node("Drifter", prefabs);
+        GameObject enemyObject = SceneBuilder.Node("Drifter", prefabs);
         enemyObject.layer = LayerMask.NameToLayer("Enemy");
         enemyObject.AddComponent<SphereCollider>();
         enemyObject.AddComponent<ColliderControl>().objectRoot = enemyObject;
         var enemy = enemyObject.AddComponent<Enemy>();
         enemy.Hitpoints = 10f;
         enemy.GetComponent<LifetimeEvents>().visibilityReference = enemyObject.AddComponent<MeshRenderer>();
-        GameObject muzzle = Node("Gun", enemyObject.transform);
+        GameObject muzzle = SceneBuilder.Node("Gun", enemyObject.transform);
         muzzle.transform.localRotation = Quaternion.Euler(0f, 0f, 180f);
         var enemyGun = muzzle.AddComponent<Gun>();
         enemyGun.configuration = Gun("DrifterGun", 1.5f, Shot("EnemyShot", 3f, 8f), 0f);
@@ -69,7 +69,7 @@ internal sealed class LevelContent
         }).ToArray();
         Resources.Register("Wave Configurations/" + wave.name, wave);
 
-        var rock = Node("Rock", prefabs).AddComponent<Scenery>();
+        var rock = SceneBuilder.Node("Rock", prefabs).AddComponent<Scenery>();
         rock.gameObject.AddComponent<MeshRenderer>();
         rock.spawnRectangle = new Rect(-3f, 0f, 6f, 1f);
         Resources.Register("Scenery/" + rock.name, rock);
@@ -104,7 +104,7 @@ internal sealed class LevelContent
     /// </summary>
     internal Effect Effect(string name)
     {
-        return Node(name, prefabs).AddComponent<Effect>();
+        return SceneBuilder.Node(name, prefabs).AddComponent<Effect>();
     }
 
     /// <summary>
@@ -114,7 +114,7 @@ internal sealed class LevelContent
     {
         Effect effect = Effect("RankUpEffect");
         var rankUp = effect.gameObject.AddComponent<RankUp>();
-        rankUp.RankText = Node("RankText", effect.transform).AddComponent<TextMesh>();
+        rankUp.RankText = SceneBuilder.Node("RankText", effect.transform).AddComponent<TextMesh>();
         rankUp.RankUpAnimation = new AnimationClip { name = "RankUp" };
         effect.gameObject.AddComponent<Animation>().AddClip(rankUp.RankUpAnimation, rankUp.RankUpAnimation.name);
         return effect;
@@ -126,7 +126,7 @@ internal sealed class LevelContent
     /// </summary>
     private T LootPrefab<T>(string name) where T : Loot
     {
-        GameObject loot = Node(name, prefabs);
+        GameObject loot = SceneBuilder.Node(name, prefabs);
         loot.layer = LayerMask.NameToLayer("Loot");
         loot.AddComponent<SphereCollider>();
         loot.AddComponent<ColliderControl>().objectRoot = loot;
@@ -139,23 +139,13 @@ internal sealed class LevelContent
     }
 
     /// <summary>
-    /// A plain object of the world (no RectTransform), under parent.
-    /// </summary>
-    internal static GameObject Node(string name, Transform parent)
-    {
-        var node = new GameObject(name);
-        node.transform.SetParent(parent, false);
-        return node;
-    }
-
-    /// <summary>
     /// A projectile flying straight ahead, with the ray it hits along.
     /// </summary>
     private ChargeConfiguration Shot(string name, float damage, float speed)
     {
-        var projectile = Node(name, prefabs).AddComponent<Projectile>();
+        var projectile = SceneBuilder.Node(name, prefabs).AddComponent<Projectile>();
         projectile.damage = damage;
-        Node("Ray", projectile.transform).AddComponent<CollisionInitiator>();
+        SceneBuilder.Node("Ray", projectile.transform).AddComponent<CollisionInitiator>();
         var charge = ScriptableObject.CreateInstance<ChargeConfiguration>();
         charge.name = name;
         charge.type = ChargeType.Projectile;
@@ -189,7 +179,7 @@ internal sealed class LevelContent
         set.persistenceId = name;
         set.Icon = new Texture2D(1, 1);
         set.configurationsPerLevel = gunPerLevel;
-        set.temporaryUpgradeVisual = Node(name + "Upgrade", prefabs);
+        set.temporaryUpgradeVisual = SceneBuilder.Node(name + "Upgrade", prefabs);
         set.temporaryUpgradeVisual.AddComponent<MeshRenderer>();
         return set;
     }

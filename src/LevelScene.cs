@@ -48,7 +48,7 @@ public static class LevelScene
         generator.sceneMood = mood;
         generator.AdvancedWaveSpawnTable = "WaveSpawnTableAdvanced";
         generator.availableLoot = content.Loots;
-        generator.lootPrototypeHolder = LevelContent.Node("LootPrototypes", generator.transform);
+        generator.lootPrototypeHolder = SceneBuilder.Node("LootPrototypes", generator.transform);
         arcade.player = player;
         arcade.gui = gui;
         arcade.levelGenerator = generator;
@@ -77,14 +77,14 @@ public static class LevelScene
         var player = ship.AddComponent<Player>();
         player.gunSets = content.GunSets;
         player.dronePrototypes = content.Drones;
-        player.gun = LevelContent.Node("Gun", ship.transform).AddComponent<Gun>();
+        player.gun = SceneBuilder.Node("Gun", ship.transform).AddComponent<Gun>();
         player.gun.transform.localPosition = new Vector3(0f, 0.5f, 0f);
         player.gun.hitLayers = 1 << LayerMask.NameToLayer("Enemy");
-        player.superShield = LevelContent.Node("SuperShield", ship.transform);
+        player.superShield = SceneBuilder.Node("SuperShield", ship.transform);
         player.superShield.AddComponent<AudioSource>();
-        LevelContent.Node("FingerRef", ship.transform).transform.localPosition = new Vector3(0f, -1f, 0f);
+        SceneBuilder.Node("FingerRef", ship.transform).transform.localPosition = new Vector3(0f, -1f, 0f);
 
-        GameObject body = LevelContent.Node("CollisionInitiator", ship.transform);
+        GameObject body = SceneBuilder.Node("CollisionInitiator", ship.transform);
         body.layer = LayerMask.NameToLayer("Player");
         body.AddComponent<SphereCollider>();
         body.AddComponent<ColliderControl>().objectRoot = ship;

@@ -25,6 +25,16 @@ internal static class SceneBuilder
         return go;
     }
 
+    /// <summary>
+    /// A plain object of the world (no RectTransform), under parent.
+    /// </summary>
+    internal static GameObject Node(string name, Transform parent)
+    {
+        var node = new GameObject(name);
+        node.transform.SetParent(parent, false);
+        return node;
+    }
+
     internal static T Create<T>(string name, Transform parent = null, bool active = true) where T : Component
     {
         return Create(name, parent, active).AddComponent<T>();

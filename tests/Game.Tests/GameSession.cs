@@ -48,6 +48,22 @@ namespace Game.Tests
             return true;
         }
 
+        /// <summary>A new session playing a run: past the splash, the start screen and the drone selection.</summary>
+        public static GameSession Playing()
+        {
+            var game = new GameSession();
+            game.Run("wait 3.5", "click StartGame", "wait 3", "click DroneSelectionFinished", "wait 1");
+            Xunit.Assert.Equal("Play", game.State);
+            return game;
+        }
+
+        /// <summary>The arcade game mode's state during a run.</summary>
+        public string State => (string)Call(() => ((ArcadeGameMode)GameMode.Instance).State.ToString());
+
+        /// <summary>The HUD's score on a printed screen.</summary>
+        public static int Score(string screen) =>
+            int.Parse(System.Text.RegularExpressions.Regex.Match(screen, @"text Score: ([\d,]+)").Groups[1].Value.Replace(",", ""));
+
         /// <summary>Runs a lambda that captures nothing inside the game's domain, e.g. to read its state.</summary>
         public object Call(Func<object> read) => remote.Call(read);
 

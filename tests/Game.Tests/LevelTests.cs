@@ -15,7 +15,7 @@ namespace Game.Tests
             {
                 game.Run("wait 3.5", "click StartGame", "wait 1");
                 Assert.Contains("Scene was loaded: Level", game.Log);
-                Assert.Equal("Intro", State(game));
+                Assert.Equal("Intro", game.State);
                 Assert.Contains("button SelectDrone0", game.Run("wait 2", "screen"));
 
                 // the first drone is free; the second needs premium, which a new player lacks
@@ -24,7 +24,7 @@ namespace Game.Tests
                 Assert.DoesNotContain("button SelectDrone1", notice);
                 game.Call(() => { PersistentState.Instance.Premium = 12; return null; });
                 game.Run("click CancelGetPremium", "click SelectDrone1", "click DroneSelectionFinished");
-                Assert.Equal("Play", State(game));
+                Assert.Equal("Play", game.State);
                 Assert.Equal(12 - 5, game.Call(() => PersistentState.Instance.Premium));
                 Assert.Equal(2, game.Call(() => Player.Instance.drones.Count(d => d != null)));
 
@@ -33,7 +33,7 @@ namespace Game.Tests
                 Assert.Contains("EnemyShot", (string)game.Call(() => string.Join(",", Object.FindObjectsOfType<Projectile>().Select(p => p.name))));
                 Assert.Contains("PlayerShot", (string)game.Call(() => string.Join(",", Object.FindObjectsOfType<Projectile>().Select(p => p.name))));
                 Assert.True((int)game.Call(() => GameMode.Instance.Level) >= 2);
-                int score = int.Parse(Regex.Match(game.Run("screen"), @"text Score: ([\d,]+)").Groups[1].Value.Replace(",", ""));
+                int score = GameSession.Score(game.Run("screen"));
                 Assert.True(score >= 50, "score " + score);
                 Assert.Equal(120f, game.Call(() => Player.Instance.MaxStructurePoints));
             }
@@ -42,15 +42,15 @@ namespace Game.Tests
         [Fact]
         public void GunMenuInputSlowsTimeAndAGunButtonSwitchesTheGun()
         {
-            using (var game = StartPlaying())
+            using (var game = GameSession.Playing())
             {
                 game.Run("tap 360 640");
-                Assert.Equal("GunSelection", State(game));
+                Assert.Equal("GunSelection", game.State);
                 Assert.Equal(0.1f, game.Call(() => Time.timeScale));
                 Assert.Contains("button SelectGun2", game.Run("screen"));
 
                 game.Run("click SelectGun2");
-                Assert.Equal("Play", State(game));
+                Assert.Equal("Play", game.State);
                 Assert.Equal(1f, game.Call(() => Time.timeScale));
                 Assert.Equal("Heavy", game.Call(() => Player.Instance.gun.configuration.name));
                 Assert.DoesNotContain("button SelectGun2", game.Run("screen"));
@@ -60,37 +60,27 @@ namespace Game.Tests
         [Fact]
         public void EscapeOrQuitButtonAsksAndYesEndsTheRun()
         {
-            using (var game = StartPlaying())
+            using (var game = GameSession.Playing())
             {
                 // back opens the gun panel, back again asks
                 game.Run("key Escape");
-                Assert.Equal("GunSelection", State(game));
+                Assert.Equal("GunSelection", game.State);
                 game.Run("key Escape");
-                Assert.Equal("AskReallyQuit", State(game));
+                Assert.Equal("AskReallyQuit", game.State);
                 Assert.Equal(0f, game.Call(() => Time.timeScale));
                 Assert.Contains("button ReallyQuitYes", game.Run("screen"));
 
                 game.Run("click ReallyQuitNo");
-                Assert.Equal("Play", State(game));
+                Assert.Equal("Play", game.State);
                 Assert.Equal(1f, game.Call(() => Time.timeScale));
                 Assert.DoesNotContain("button ReallyQuitNo", game.Run("screen"));
 
                 game.Run("tap 360 640", "click Quit");
-                Assert.Equal("AskReallyQuit", State(game));
+                Assert.Equal("AskReallyQuit", game.State);
                 string screen = game.Run("click ReallyQuitYes", "wait 1", "screen");
                 Assert.Equal(2, Regex.Matches(game.Log, "Scene was loaded: StartScreen").Count);
                 Assert.Contains("button StartGame", screen);
             }
         }
-
-        private static GameSession StartPlaying()
-        {
-            var game = new GameSession();
-            game.Run("wait 3.5", "click StartGame", "wait 3", "click DroneSelectionFinished", "wait 1");
-            Assert.Equal("Play", State(game));
-            return game;
-        }
-
-        private static string State(GameSession game) => (string)game.Call(() => ((ArcadeGameMode)GameMode.Instance).State.ToString());
     }
 }

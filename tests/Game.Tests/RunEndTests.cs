@@ -13,7 +13,7 @@ namespace Game.Tests
         [Fact]
         public void KilledEnemiesDropLootThatIsCollectedAndTheConsumableFires()
         {
-            using (var game = StartPlaying())
+            using (var game = GameSession.Playing())
             {
                 // this test's dice: only the EMP weighs, so the drop is known; counters and chances still decide
                 game.Call(() =>
@@ -53,11 +53,11 @@ namespace Game.Tests
         [Fact]
         public void FreeContinueResumesThenTimeoutEndsTheRunOffline()
         {
-            using (var game = StartPlaying())
+            using (var game = GameSession.Playing())
             {
                 game.Call(() => { PersistentState.Instance.Continues = 1; return null; });
                 string panel = game.Run("key X", "key X", "screen");
-                Assert.Equal("Continue", State(game));
+                Assert.Equal("Continue", game.State);
                 Assert.Equal(0f, game.Call(() => Time.timeScale));
                 Assert.Contains("text Countdown: 9", panel);
                 Assert.Contains("text Continues: YOU HAVE 1 CONTINUES", panel);
@@ -65,7 +65,7 @@ namespace Game.Tests
                 Assert.Contains("text Countdown: 7", game.Run("wait 2.5", "screen"));
 
                 game.Run("click BuyContinue");
-                Assert.Equal("Play", State(game));
+                Assert.Equal("Play", game.State);
                 Assert.Equal(0, game.Call(() => PersistentState.Instance.Continues));
                 Assert.Equal(120f, game.Call(() => Player.Instance.StructurePoints));
                 Assert.True((bool)game.Call(() => Player.Instance.superShield.activeSelf));
@@ -74,10 +74,10 @@ namespace Game.Tests
 
                 // once the shield is gone, a second death with nothing to pay with times out
                 game.Run("wait 6", "key X", "key X");
-                Assert.Equal("Continue", State(game));
+                Assert.Equal("Continue", game.State);
                 Assert.Contains("text BuyContinueLabel: BUY", game.Run("screen"));
                 string over = game.Run("wait 14", "screen");
-                Assert.Equal("GameOver", State(game));
+                Assert.Equal("GameOver", game.State);
                 Assert.Matches(@"text FinalScore: SCORE \d", over);
                 Assert.Contains("button GameOverMenu", over);
                 Assert.True((bool)game.Call(() => Object.FindObjectOfType<GameOverPanel>().goOnlineWarning.activeSelf));
@@ -88,7 +88,7 @@ namespace Game.Tests
         [Fact]
         public void TooLittlePremiumShowsTheNoticeThenPremiumPaysAndCloseEndsTheRun()
         {
-            using (var game = StartPlaying())
+            using (var game = GameSession.Playing())
             {
                 string countdown = Regex.Match(game.Run("key X", "key X", "click BuyContinue", "wait 1.5", "screen"), "text Countdown: .").Value;
                 string notice = game.Run("wait 3", "screen");
@@ -102,13 +102,13 @@ namespace Game.Tests
 
                 game.Call(() => { PersistentState.Instance.Premium = 25; return null; });
                 game.Run("click BuyContinue");
-                Assert.Equal("Play", State(game));
+                Assert.Equal("Play", game.State);
                 Assert.Equal(5, game.Call(() => PersistentState.Instance.Premium));
                 Assert.Contains("Analytics: item_bought type=continue", game.Log);
                 Assert.True((bool)game.Call(() => Player.Instance.superShield.activeSelf));
 
                 game.Run("wait 6", "key X", "key X", "click CloseContinue", "wait 4");
-                Assert.Equal("GameOver", State(game));
+                Assert.Equal("GameOver", game.State);
                 Assert.Contains("button GameOverRetry", game.Run("screen"));
             }
         }
@@ -126,7 +126,7 @@ namespace Game.Tests
                 Assert.True((bool)game.Call(() => Backend.HasHighscoreLeague));
 
                 // the outro sends the score the run ended with
-                int score = Score(game.Run("key X", "key X", "screen"));
+                int score = GameSession.Score(game.Run("key X", "key X", "screen"));
                 Assert.True(score > 0);
                 int sends = server.Requests.Count(r => r.StartsWith("highscore.setScore "));
                 game.Run("click CloseContinue", "wait 4");
@@ -134,13 +134,13 @@ namespace Game.Tests
                 Assert.Equal(score, server.LeagueScore(id));
 
                 // no name yet: the name prompt comes first
-                Assert.Equal("GameOver", State(game));
+                Assert.Equal("GameOver", game.State);
                 Assert.Contains("field NameInput: Player", game.Run("screen"));
                 game.Run("type NameInput Nova", "click AcceptNameChange");
                 Assert.True(game.WaitFor(() => game.Run("screen").Contains("text FinalScore")));
                 string over = game.Run("screen");
                 Assert.Equal("Nova", server.GetName(id));
-                Assert.Contains("text FinalScore: SCORE " + Score(over).ToString("N0"), over);
+                Assert.Contains("text FinalScore: SCORE " + GameSession.Score(over).ToString("N0"), over);
                 Assert.Contains("text Name: Ace", over);
                 Assert.Contains("text Name: Nova", over);
                 Assert.Contains("text Name: Bee", over);
@@ -148,7 +148,7 @@ namespace Game.Tests
 
                 game.Run("click GameOverRetry", "wait 1");
                 Assert.Equal(2, Regex.Matches(game.Log, "Scene was loaded: Level").Count);
-                Assert.Equal("Intro", State(game));
+                Assert.Equal("Intro", game.State);
             }
         }
 
@@ -166,12 +166,12 @@ namespace Game.Tests
                 // the connection goes: the backend is no longer to be reached
                 game.Call(() => { Backend.BackendUrl = "http://127.0.0.1:9/rest.php"; return null; });
 
-                score = Score(game.Run("key X", "key X", "click CloseContinue", "wait 4", "screen"));
+                score = GameSession.Score(game.Run("key X", "key X", "click CloseContinue", "wait 4", "screen"));
                 Assert.True(score > 0);
                 Assert.True(game.WaitFor(() => (int)game.Call(() => PersistentState.Instance.BestReachedOfflineScore) == score));
                 // offline there is no name prompt
                 string over = game.Run("screen");
-                Assert.Equal("GameOver", State(game));
+                Assert.Equal("GameOver", game.State);
                 Assert.Contains("text FinalScore: SCORE " + score.ToString("N0"), over);
                 Assert.DoesNotContain("field NameInput", over);
 
@@ -213,18 +213,5 @@ namespace Game.Tests
                 Assert.Equal(code, game.Call(() => PersistentState.Instance.GetCoupon()?.CouponCode));
             }
         }
-
-        private static GameSession StartPlaying()
-        {
-            var game = new GameSession();
-            game.Run("wait 3.5", "click StartGame", "wait 3", "click DroneSelectionFinished", "wait 1");
-            Assert.Equal("Play", State(game));
-            return game;
-        }
-
-        /// <summary>The HUD's score on a screen.</summary>
-        private static int Score(string screen) => int.Parse(Regex.Match(screen, @"text Score: ([\d,]+)").Groups[1].Value.Replace(",", ""));
-
-        private static string State(GameSession game) => (string)game.Call(() => ((ArcadeGameMode)GameMode.Instance).State.ToString());
     }
 }
