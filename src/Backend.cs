@@ -138,7 +138,7 @@ internal static class Backend
 
 	internal static bool GetCoupon(GetCouponCompletedHandler onDone)
 	{
-		// Was an empty body: asks for the player's coupon like its neighbours ask for their data.
+		// Asks the backend for the player's coupon; skipped without an install id.
 		if (string.IsNullOrEmpty(PersistentState.Instance.InstallId))
 			return false;
 
@@ -285,7 +285,7 @@ internal static class Backend
 
 	private static bool parseCouponInfoFromResponse(OffscreenHttpRequest req, out Coupon coupon)
 	{
-		// Was an empty body: an ok answer carries the code, the expiry in unix seconds and the
+		// An ok answer carries the code, the expiry in unix seconds and the
 		// amount, and raises OnCouponReceived like the league's answer raises its event.
 		coupon = null;
 		if (req.Status != HttpStatusCode.OK || !responseIsOkay(req))

@@ -81,8 +81,8 @@ public class NewGUI : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Rebuilds every settings label from PersistentState; called again after each toggle so the
-	/// labels always follow the stored values.
+	/// Rebuilds every settings label from PersistentState; called again on opening and after each
+	/// toggle so the labels always follow the stored values (the player id arrives after Start).
 	/// </summary>
 	private IEnumerator SetSettingsLabels()
 	{
@@ -169,6 +169,7 @@ public class NewGUI : MonoBehaviour
 		// Renaming is only offered while the backend is connected.
 		nameChangeBtn.interactable = Backend.IsConnected;
 		settingsMenu.SetActive(true);
+		StartCoroutine(SetSettingsLabels());
 	}
 
 	public void CloseSettings()

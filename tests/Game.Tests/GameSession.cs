@@ -34,12 +34,16 @@ namespace Game.Tests
 
         public bool QuitRequested => remote.QuitRequested;
 
-        /// <summary>Lets the game run until the condition holds, at most the given seconds of game time.</summary>
+        /// <summary>
+        /// Lets the game run until the condition holds: at most the given seconds of game time, and at least a minute of
+        /// the clock, since the backend's threads answer in real time however slowly frames go on a busy machine.
+        /// </summary>
         public bool WaitFor(Func<bool> condition, float seconds = 15f)
         {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
             for (float waited = 0f; !condition(); waited += 0.25f)
             {
-                if (waited > seconds)
+                if (waited > seconds && clock.Elapsed.TotalSeconds > 60)
                 {
                     return false;
                 }
@@ -113,7 +117,9 @@ namespace Game.Tests
         {
             game = new GameSession(null, server.Url);
             game.Run("wait 3.5");
-            Xunit.Assert.True(game.WaitFor(() => game.Run("screen").Contains("button ShowHighscore\n")));
+            // registered (the player id known) and online (the highscore button follows the connection)
+            Xunit.Assert.True(game.WaitFor(() => (int)game.Call(() => PersistentState.Instance.PlayerId) > 0
+                && game.Run("screen").Contains("button ShowHighscore\n")));
         }
 
         public void Dispose()
