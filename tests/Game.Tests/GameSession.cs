@@ -13,7 +13,6 @@ namespace Game.Tests
     /// </summary>
     public sealed class GameSession : IDisposable
     {
-        private readonly AppDomain domain;
         private readonly Remote remote;
         public readonly string DataFolder;
 
@@ -21,7 +20,7 @@ namespace Game.Tests
         {
             DataFolder = dataFolder ?? Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
             string bin = Path.GetDirectoryName(typeof(GameSession).Assembly.Location);
-            domain = AppDomain.CreateDomain("game", null, new AppDomainSetup { ApplicationBase = bin });
+            AppDomain domain = AppDomain.CreateDomain("game", null, new AppDomainSetup { ApplicationBase = bin });
             remote = (Remote)domain.CreateInstanceAndUnwrap(typeof(Remote).Assembly.FullName, typeof(Remote).FullName);
             remote.Start(DataFolder, backendUrl);
         }
@@ -71,12 +70,13 @@ namespace Game.Tests
         /// <summary>Runs a lambda that captures nothing inside the game's domain, e.g. to read its state.</summary>
         public object Call(Func<object> read) => remote.Call(read);
 
+        /// <summary>
+        /// Ends the session: no more frames run, so the game starts nothing new and its last requests end on their own.
+        /// The domain is not unloaded: under Mono an unload aborts the game's threads in the middle of their network
+        /// reads, which leaves the process unable to exit after its tests, or crashes it.
+        /// </summary>
         public void Dispose()
         {
-            // an unload held up by a thread stuck in the network finishes in the background
-            var unload = new System.Threading.Thread(() => AppDomain.Unload(domain)) { IsBackground = true };
-            unload.Start();
-            unload.Join(10000);
         }
 
         public sealed class Remote : MarshalByRefObject
