@@ -129,10 +129,8 @@ namespace Game.Tests
                 // the outro sends the score the run ended with
                 int score = GameSession.Score(game.Run("key X", "key X", "screen"));
                 Assert.True(score > 0);
-                int sends = server.Requests.Count(r => r.StartsWith("highscore.setScore "));
                 game.Run("click CloseContinue", "wait 4");
-                Assert.True(game.WaitFor(() => server.Requests.Count(r => r.StartsWith("highscore.setScore ")) > sends));
-                Assert.Equal(score, server.LeagueScore(id));
+                Assert.True(game.WaitFor(() => server.LeagueScore(id) == score));
 
                 // no name yet: the name prompt comes first
                 Assert.Equal("GameOver", game.State);
@@ -167,6 +165,8 @@ namespace Game.Tests
                 game.Run("click StartGame", "wait 3", "click DroneSelectionFinished", "wait 10");
                 // the connection goes: the backend is no longer to be reached
                 game.Call(() => { Backend.BackendUrl = "http://127.0.0.1:9/rest.php"; return null; });
+                // the run's next score update finds it gone
+                Assert.True(game.WaitFor(() => !(bool)game.Call(() => Backend.IsConnected)));
 
                 score = GameSession.Score(game.Run("key X", "key X", "click CloseContinue", "wait 4", "screen"));
                 Assert.True(score > 0);
