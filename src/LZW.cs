@@ -76,9 +76,8 @@ public static class LZW {
 
 	public static string StringEncode(string inputStr, Encoding encoding=null) {
 		byte[] compressedBytes = LZW.Encode(inputStr, encoding);		
-		// The compressed bytes are not valid UTF-8 in general, so this string may not decode back
-		// to the same bytes.
-		return Encoding.UTF8.GetString(compressedBytes, 0, compressedBytes.Length);
+		// Latin-1 maps each byte to one char and back, so Decode(string) gets the same bytes.
+		return Encoding.GetEncoding(28591).GetString(compressedBytes, 0, compressedBytes.Length);
 	}
 
 
@@ -121,14 +120,13 @@ public static class LZW {
                 s2 = word;
             }
         }
-        return s;
+        return Encoding.UTF8.GetString(Encoding.GetEncoding(28591).GetBytes(s));
     }
 
 	
 
 	public static string Decode(string toDecode) {
-		// Only matches bytes that survive a UTF-8 round trip.
-		byte[] bytes = Encoding.UTF8.GetBytes(toDecode);
+		byte[] bytes = Encoding.GetEncoding(28591).GetBytes(toDecode);
 		return LZW.Decode(bytes);
 	}
 }

@@ -73,7 +73,7 @@ internal sealed class OffscreenHttpRequest
         ret.m_request.Method = ret.Method;
         ret.m_request.UseDefaultCredentials = true;
         ret.m_request.PreAuthenticate = true;
-        ret.m_request.Headers[HttpRequestHeader.AcceptLanguage] = "en_US";
+        ret.m_request.Headers[HttpRequestHeader.AcceptLanguage] = "en-US";
         // User info "user:pass" becomes credentials. Text after a second ':' is dropped, and user
         // info without ':' sets none.
         if (!string.IsNullOrEmpty(uri.UserInfo))
@@ -108,19 +108,21 @@ internal sealed class OffscreenHttpRequest
         try
         {
             var reqStream = this.m_request.EndGetRequestStream(res);
-            var writer = new BinaryWriter(reqStream);
-            // Collapse to "\n" first so existing "\r\n" does not turn into "\r\r\n". For example,
-            // "a\r\nb\nc" becomes "a\r\nb\r\nc".
-            RequestBody = RequestBody.Replace("\r\n", "\n").Replace("\n", "\r\n");
-            // The body is UTF-8, then Base64, then LZW; onResponseReady undoes this in reverse
-            // order.
-            var txtb64 = LZW.Encode(Base64Encode(RequestBody), null);
-            writer.Write(txtb64);
-            // This callback is process-wide and applies to every later HTTPS request.
-            ServicePointManager.ServerCertificateValidationCallback = AcceptAllCertifications;
-            // Closing the writer also closes the request stream, which must happen before the
-            // response is requested.
-            writer.Close();
+            using (var writer = new BinaryWriter(reqStream))
+            {
+                // Collapse to "\n" first so existing "\r\n" does not turn into "\r\r\n". For example,
+                // "a\r\nb\nc" becomes "a\r\nb\r\nc".
+                RequestBody = RequestBody.Replace("\r\n", "\n").Replace("\n", "\r\n");
+                // The body is UTF-8, then Base64, then LZW; onResponseReady undoes this in reverse
+                // order.
+                var txtb64 = LZW.Encode(Base64Encode(RequestBody), null);
+                writer.Write(txtb64);
+                // This callback is process-wide and applies to every later HTTPS request.
+                ServicePointManager.ServerCertificateValidationCallback = AcceptAllCertifications;
+                // Closing the writer also closes the request stream, which must happen before the
+                // response is requested.
+                writer.Close();
+            }
             this.m_request.BeginGetResponse(this.onResponseReady, null);
         }
         catch (Exception e)
@@ -141,7 +143,10 @@ internal sealed class OffscreenHttpRequest
                 e = e.InnerException;
                 Debug.Log("AsyncHttp: ..InnerException: [" + e.GetType() + "] " + e.Message);
             }
-            this.m_onDoneAction(this);
+            if (m_onDoneAction != null)
+            {
+                this.m_onDoneAction(this);
+            }
         }
     }
     /// <summary>
@@ -172,22 +177,18 @@ internal sealed class OffscreenHttpRequest
     }
     private void onResponseReady(IAsyncResult res)
     {
-        // Without a completion action there is no one to report to, so the response is left
-        // unread.
-        if (m_onDoneAction == null)
-        {
-            return;
-        }
         try
         {
-            var resp = this.m_request.EndGetResponse(res) as HttpWebResponse;
-            Status = resp.StatusCode;
-            var responseStream = resp.GetResponseStream();
-            var input = ReadBinaryStreamFull(responseStream);
-            // Status is already set here, so a decoding failure leaves a success status with a
-            // null body and no headers.
-            ResponseBody = Base64Decode(LZW.Decode(input));
-            ResponseHeaders = resp.Headers;
+            using (var resp = this.m_request.EndGetResponse(res) as HttpWebResponse)
+            {
+                Status = resp.StatusCode;
+                var responseStream = resp.GetResponseStream();
+                var input = ReadBinaryStreamFull(responseStream);
+                // Status is already set here, so a decoding failure leaves a success status with a
+                // null body and no headers.
+                ResponseBody = Base64Decode(LZW.Decode(input));
+                ResponseHeaders = resp.Headers;
+            }
         }
         catch (Exception e)
         {
@@ -198,6 +199,7 @@ internal sealed class OffscreenHttpRequest
                 if (resp is HttpWebResponse)
                 {
                     Status = (resp as HttpWebResponse).StatusCode;
+                    resp.Close();
                 }
             }
             while (e.InnerException != null && e.InnerException != e)
@@ -206,7 +208,12 @@ internal sealed class OffscreenHttpRequest
                 Debug.Log("AsyncHttp: ..InnerException: [" + e.GetType() + "] " + e.Message);
             }
         }
-        this.m_onDoneAction(this);
+        // Without a completion action there is no one to report to; the response is still read
+        // and closed.
+        if (m_onDoneAction != null)
+        {
+            this.m_onDoneAction(this);
+        }
     }
 
     public bool AcceptAllCertifications(object sender, System.Security.Cryptography.X509Certificates.X509Certificate certification, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors)

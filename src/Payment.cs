@@ -36,7 +36,7 @@ internal sealed class Payment
 
     internal Dictionary<string, ProductDefinition> GetProducts()
     {
-        if (Backend.HasProducts)
+        if (!Backend.HasProducts)
         {
             return null;
         }

@@ -5,11 +5,7 @@ using System.IO;
 internal sealed class Utils {
   #region Zeitstempel
 
-  /// <summary>
-  /// The date is built with unspecified kind, so ToUniversalTime treats it as local time and shifts
-  /// it by the machine's UTC offset.
-  /// </summary>
-  internal static readonly DateTime UtcUnixBase = new DateTime(1970, 1, 1).ToUniversalTime();
+  internal static readonly DateTime UtcUnixBase = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
   internal static uint GetUnixTimestamp() {
     // Casting to uint gives 32-bit seconds. Times before the base date do not go negative.

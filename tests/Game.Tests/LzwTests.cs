@@ -19,5 +19,13 @@ namespace Game.Tests
             Assert.Equal(text.ToString(), LZW.Decode(encoded));
             Assert.True(encoded.Length < text.Length);
         }
+
+        [Fact]
+        public void RoundTripKeepsTextThroughBytesAndString()
+        {
+            const string text = "Grüße aus dem All: the drones are ready, the drones are ready!";
+            Assert.Equal(text, LZW.Decode(LZW.Encode(text)));
+            Assert.Equal(text, LZW.Decode(LZW.StringEncode(text)));
+        }
     }
 }
