@@ -11,6 +11,7 @@ sealed class CouponWindow : GuiWindow
         this.windowContent["Close_Button_ClickArea"].OnClicked += closeButton_OnClicked;
         (this.windowContent["CouponCode"].Content as TextGuiContent).Text = coupon != null ? coupon.CouponCode : string.Empty;
         (this.windowContent["Title"].Content as TextGuiContent).replacers.Add(new TextGuiContentPlaceholderReplacer(delegate(GuiElement Container, string origText) {
+            if (coupon == null) return origText;
             var df = Localization.Instance.GetDateTimeFormat();
             return origText
                 .Replace("%amount%", coupon.AmountEuro + string.Empty)

@@ -330,8 +330,7 @@ internal class GuiElement
 		// searches this element's children recursively
 		internal GuiElement FindChild(string name)
 		{
-			// Throws if Name was never set, because Equals is called on this element's own Name.
-			if (Name.Equals(name)) return this;
+			if (Name == name) return this;
 			foreach (GuiElement c in children)
 			{
 				GuiElement child = c.FindChild(name);
@@ -614,7 +613,7 @@ internal class GuiElement
 			{
 				// mouse down on us
 				isPressed[b] = true;
-				if (OnMouseDown != null) OnMouseDown(this, b, p, false);
+				if (OnMouseDown != null) OnMouseDown(this, b, p, true);
 				return true;
 			}
 			
@@ -660,14 +659,13 @@ internal class GuiElement
 			// session over but no mouseclick is generated.
 			else
 			{
-				// When ReleaseMouseOnLeave is false, a release outside the element still ends the
-				// press with an OnMouseUp, but no click.
+				// A release outside the element ends the press without a click; when ReleaseMouseOnLeave
+				// is false, it also sends the OnMouseUp that leaving the element did not.
 				if (!ReleaseMouseOnLeave && isPressed[b])
 				{
 					if (OnMouseUp != null) OnMouseUp(this, b, p, false);
-					
-					isPressed[b] = false;
 				}
+				isPressed[b] = false;
 			}
 			
 			return ret;
@@ -706,7 +704,7 @@ internal class GuiElement
 				// mouse re-entered a currently pressed element before button released
 				if (ReleaseMouseOnLeave && OnMouseDown != null && isPressed[b])
 				{
-					OnMouseDown(this, b, mousePos, false);
+					OnMouseDown(this, b, mousePos, true);
 				}
 			}
 			

@@ -90,6 +90,9 @@ public abstract class GuiManager : MonoBehaviour
 
     protected virtual void OnDestroy()
     {
+        // A rejected duplicate built and registered nothing, so it must not release what the live
+        // instance holds.
+        if (Instance != this) return;
         // Unsubscribing a handler that was never added is harmless, so this runs even when no
         // popup was set up.
         Backend.OnIncompatibleClientVersion -= Backend_OnIncompatibleClientVersion;

@@ -16,6 +16,7 @@ internal sealed class ScalableClickAnimationGuiBhvr : GuiBehaviour {
     private Vector2 fillTex;
     private bool active;
     private bool disabled;
+    private bool pressed;
 
     public ScalableClickAnimationGuiBhvr(GuiElement element) : base(element) {
         Element.OnMouseDown += element_OnMouseDown;
@@ -66,13 +67,15 @@ internal sealed class ScalableClickAnimationGuiBhvr : GuiBehaviour {
     private void element_OnMouseDown(GuiElement sender, int button, Vector3 localPos, bool down) {
         // A disabled button ignores presses and keeps its disabled look.
         if (!Disabled) {
-            Activate(true);
+            pressed = true;
+            updateTexRect();
         }
     }
 
     private void element_OnMouseUp(GuiElement sender, int button, Vector3 localPos, bool down) {
         if (!Disabled) {
-            Activate(false);
+            pressed = false;
+            updateTexRect();
         }
     }
 
@@ -119,6 +122,8 @@ internal sealed class ScalableClickAnimationGuiBhvr : GuiBehaviour {
     private void updateTexRect() {
         if (disabled) {
             setOffset(DisabledOffset);
+        } else if (pressed) {
+            setOffset(new Vector2(OffsetX, OffsetY));
         } else if (active) {
             setOffset(ActiveOffset);
         } else {

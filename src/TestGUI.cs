@@ -61,6 +61,7 @@ public sealed class TestGUI : MonoBehaviour {
     GUI.skin = this.skin;
 
 		GUILayout.BeginHorizontal ();
+		GUILayout.EndHorizontal ();
 
     GUI.skin = curGuiSkin;
   }

@@ -245,10 +245,11 @@ internal sealed class TextGuiContent : GuiContent, IDisposable
 					CharacterInfo ch;
 					bool found = Font.GetCharacterInfo(c, out ch);
 
-					// A missing glyph requests the characters and abandons the frame between
-					// GL.Begin and GL.End; the next measure repeats the layout.
+					// A missing glyph requests the characters, closes the open GL.Begin and
+					// abandons the frame; the next measure repeats the layout.
 					if (!found)
 					{
+						GL.End();
 						addFontCharacters(FinalText);
 						return;
 					}
@@ -309,6 +310,7 @@ internal sealed class TextGuiContent : GuiContent, IDisposable
 		// set font height
 		this.fontHeight = FontSize;
 
+		textSize = originalTextSize;
 		// normalize text size with GUI its height
 		textYScale = textSize / fontHeight;
 
@@ -321,7 +323,6 @@ internal sealed class TextGuiContent : GuiContent, IDisposable
 			return false;
 		}
 
-		textSize = originalTextSize;
 		// The measure box is the element in font units, e.g. text size 0.5 gives a height of 96
 		// for font height 48.
 		FontUtils.MeasureResult result =

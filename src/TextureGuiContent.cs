@@ -34,7 +34,7 @@ internal sealed class TextureGuiContent : GuiContent
 		internal override void Draw()
 		{
 			// Draws nothing without a material, and also before TexRect is set.
-			if (BorderMaterial == null)
+			if (BorderMaterial == null || texCoords == null)
 				return;
 			
 			BorderMaterial.mainTexture = Texture;
