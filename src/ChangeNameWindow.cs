@@ -32,6 +32,7 @@ class ChangeNameWindow : GuiWindow
     protected override void dispose()
     {
         Backend.OnConnectivityChanged -= new OnConnectionChangedHandler(Backend_OnConnectivityChanged);
+        this.windowContent["Name_Label"].GetBehaviour().Dispose();
         base.dispose();
     }
 
@@ -45,6 +46,7 @@ class ChangeNameWindow : GuiWindow
         }
         base.Open();
 
+        (this.windowContent["Name_Label"].GetBehaviour() as TextInputGuiBhvr).OnMaxLengthReached -= new System.EventHandler(name_OnMaxLength);
         (this.windowContent["Name_Label"].GetBehaviour() as TextInputGuiBhvr).OnMaxLengthReached += new System.EventHandler(name_OnMaxLength);
     }
 

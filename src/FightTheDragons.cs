@@ -413,6 +413,7 @@ public sealed class InputManager : MonoBehaviour {
 		float eventDeltaTime = UnityEngine.Time.realtimeSinceStartup - lastMouseRealTime;
 
 		if (!EnableMouseHandling) {
+			lastMouseRealTime = UnityEngine.Time.realtimeSinceStartup;
 			return;
 		}
 

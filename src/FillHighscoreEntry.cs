@@ -18,12 +18,11 @@ public class FillHighscoreEntry : MonoBehaviour
         playerName.text = plname;
         scoreText.text = "" + score.ToString("N0");
 
-        // The arrow is only switched on here and never hidden, so reused rows keep a previous
-        // arrow.
+        // The arrow shows only with rank ups, so a reused row drops a previous arrow.
         if (rankUps > 0)
         {
             rankUpNumber.text = "" + rankUps;
-            rankUpArrow.SetActive(true);
         }
+        rankUpArrow.SetActive(rankUps > 0);
 	}
 }

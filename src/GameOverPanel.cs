@@ -35,12 +35,7 @@ public class GameOverPanel : MonoBehaviour
 	/// </summary>
 	void OnEnable()
 	{
-		// The warning is only switched on and never off; a later enable while connected leaves it
-		// as it was.
-		if (!Backend.IsConnected)
-		{
-			goOnlineWarning.SetActive(true);
-		}
+		goOnlineWarning.SetActive(!Backend.IsConnected);
 	}
 	
 	/// <summary>

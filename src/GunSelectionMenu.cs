@@ -40,8 +40,9 @@ sealed class GunSelectionMenu : GuiWindow
 	internal override void Open()
 	{
 		base.Open();
-		// Close removes this handler; the direct call below fills the bounds before the first
-		// SetPosition.
+		// Close removes this handler, and a repeated Open replaces it; the direct call below fills
+		// the bounds before the first SetPosition.
+		LevelScreenControl.Instance.OnScreenSetupChangedEvent -= LevelScreenControl_OnScreenSetupChangedEvent;
 		LevelScreenControl.Instance.OnScreenSetupChangedEvent += LevelScreenControl_OnScreenSetupChangedEvent;
 		LevelScreenControl_OnScreenSetupChangedEvent(null, null);
 		SetPosition();

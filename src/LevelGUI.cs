@@ -200,9 +200,9 @@ public class LevelGUI: MonoBehaviour
 	
 	public void OpenDroneSelection()
 	{
-		// Every time the panel opens, the per-drone flags are reset, but countSelectedDrones and
-		// the drone sprites are not.
-		activeDrones=new bool[3];
+		// The per-drone flags are made on the first open and kept on a reopen, like
+		// countSelectedDrones and the drone sprites.
+		if (activeDrones==null) activeDrones=new bool[3];
 		droneSelectionPanel.SetActive(true);
 		RefreshDronePanel();
 	}
@@ -259,7 +259,7 @@ public class LevelGUI: MonoBehaviour
 			// a second needs 1*DronePrice.
 			if(countSelectedDrones>0 && PersistentState.Instance.Premium<countSelectedDrones*ShopPrices.DronePrice) // not enough credits?
 			{
-				// The panel reopens once the credit popup closes. Reopening clears activeDrones.
+				// The panel reopens once the credit popup closes.
 				this.saveCallback=OpenDroneSelection;
 				notEnoughCredits.SetActive(true);
 				CloseDroneSelection();

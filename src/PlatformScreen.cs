@@ -44,16 +44,15 @@ internal static class PlatformScreen {
 
 		GameAspectRatio = (float)GameWidth/(float)GameHeight;
 
-		// Only the difference between height and width is tracked, so a resize that keeps that
-		// difference raises no event.
-		int newScreenParams = Screen.height - Screen.width;
+		// Width and height are both tracked, so any resize raises the event.
+		Vector2 newScreenParams = new Vector2(Screen.width, Screen.height);
 		if (oldScreenParams != newScreenParams) {
-			oldScreenParams = Screen.height - Screen.width;
+			oldScreenParams = newScreenParams;
 			if (OnChanged != null) {
 				OnChanged ();
 			}
 		}
 	}
 
-	private static int oldScreenParams = 0;
+	private static Vector2 oldScreenParams = Vector2.zero;
 }

@@ -10,7 +10,7 @@ using UnityEngine;
 [ExecuteInEditMode]
 public class StandardScreenControl : MonoBehaviour
 {
-   private float oldParamsSum;
+   private Vector2 oldParamsSum;
 
    public static StandardScreenControl Instance
    {
@@ -39,11 +39,10 @@ public class StandardScreenControl : MonoBehaviour
       }
    }
 
-   private float sumAllParams()
+   private Vector2 sumAllParams()
    {
-      // The difference serves only as a change signal: a rotation from 1920x1080 to 1080x1920
-      // flips its sign, but two sizes with the same difference are not told apart.
-      return Screen.width - Screen.height;
+      // Width and height serve as the change signal, so every resize or rotation is told apart.
+      return new Vector2(Screen.width, Screen.height);
    }
 
    private void Update()

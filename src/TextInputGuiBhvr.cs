@@ -23,6 +23,12 @@ internal sealed class TextInputGuiBhvr : GuiBehaviour {
     [GuiBehaviourProperty]
     public int MaxLength { get; set; }
 
+    protected override void dispose() {
+        if (InputManager.Instance != null) {
+            InputManager.Instance.OnHardwareKey -= InputManager_OnHardwareKey;
+        }
+    }
+
     private void element_OnClicked(GuiElement sender, int button, Vector3 localPos, bool down) {
         // Only one keyboard at a time; a click while it is open does nothing.
         if (keyboard == null) {
