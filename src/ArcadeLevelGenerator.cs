@@ -617,7 +617,10 @@ public sealed class ArcadeLevelGenerator : LevelGenerator
     private void readWaveSpawnTables()
     {
         readWaveSpawnTable(Resources.Load("WaveSpawnTable", typeof(TextAsset)) as TextAsset, spawnTableNoob);
-        readWaveSpawnTable(Resources.Load(AdvancedWaveSpawnTable, typeof(TextAsset)) as TextAsset, spawnTableAdvanced);
+        if (!String.IsNullOrEmpty(AdvancedWaveSpawnTable))
+        {
+            readWaveSpawnTable(Resources.Load(AdvancedWaveSpawnTable, typeof(TextAsset)) as TextAsset, spawnTableAdvanced);
+        }
         
         // If the GameMode is intended for advanced players and the bugfixes are avaiable, use the advanced table
         // Otherwise default back to the easy table

@@ -118,7 +118,7 @@ public sealed class CollisionInitiator : ResettableMonoBehaviour
             if (diffLen > rayLength * 0.8f)
             {
                float extraLength = diffLen - rayLength * 0.8f;
-               pos -= stepDiff * extraLength;
+               pos -= stepDiff.normalized * extraLength;
                rayLength += extraLength;
             }
          }

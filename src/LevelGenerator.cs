@@ -83,6 +83,7 @@ public abstract class LevelGenerator : MonoBehaviour {
     /// Counters are shared by guard name, so loot with the same name counts kills together.
     /// </summary>
     internal void OnEnemyKill(Enemy enemy) {
+        HashSet<string> countedGuardNames = new HashSet<string>();
         foreach (Loot loot in preconfiguredLootInstances) {
             string guardName;
             int guardReq, guardIncr;
@@ -95,8 +96,12 @@ public abstract class LevelGenerator : MonoBehaviour {
 
             // increase counter
             if (guardIncr > 0) {
-                // The counter keeps rising past the threshold until a drop of that loot resets it.
-                if (++guaranteedDropCounters[guardName] >= guardIncr) {
+                // The counter keeps rising past the threshold until a drop of that loot resets it;
+                // it rises once per kill, however many loot entries share its name.
+                if (countedGuardNames.Add(guardName)) {
+                    ++guaranteedDropCounters[guardName];
+                }
+                if (guaranteedDropCounters[guardName] >= guardIncr) {
                     if (!guaranteedDropQueue.Contains(loot)) {
                         guaranteedDropQueue.Enqueue(loot);
                     }

@@ -245,7 +245,7 @@ public sealed class LevelScreenControl : MonoBehaviour
         Vector3 result = worldPosition - this.transform.position;
         // x is normalized by the playfield width at that depth and y by the top edge, so 1 marks
         // the top.
-        return new Vector3(worldPosition.x / GetPlayfieldWorldWidth(result.y / result.z * this.transform.position.z, worldPosition.z), worldPosition.y / this.basePlaneTopY, worldPosition.z);
+        return new Vector3(worldPosition.x / GetPlayfieldWorldWidth(this.transform.position.y - result.y / result.z * this.transform.position.z, worldPosition.z), worldPosition.y / this.basePlaneTopY, worldPosition.z);
 	}
 
 

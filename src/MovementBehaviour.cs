@@ -112,6 +112,7 @@ public sealed class MovementBehaviour : ResettableMonoBehaviour
     /// </summary>
     internal float targetZ = float.NaN;
     internal float estimateTimeToReachTargetZ = 0.2f;
+    private float zStep;
 
     public override void Start()
     {
@@ -163,6 +164,7 @@ public sealed class MovementBehaviour : ResettableMonoBehaviour
             }
         }
 
+        zStep = velocity.z * Time.deltaTime;
         calculateMovement(stepTime);
 
         // Snaps z velocity to zero within 0.01 of the target to stop jitter; with targetZ NaN this
@@ -434,9 +436,10 @@ public sealed class MovementBehaviour : ResettableMonoBehaviour
                     ) / turnSpeedSquared;
             }
         }
-        // z is not part of the closed form; it is advanced per frame from velocity.z, which the z
-        // pilot drives.
-        change.z = (transform.position - startPos).z + velocity.z * Time.deltaTime;
+        // z is not part of the closed form; it is advanced once a frame from velocity.z, which the z
+        // pilot drives, so calls from the pilots or a config load in the same frame add nothing.
+        change.z = (transform.position - startPos).z + zStep;
+        zStep = 0f;
 
         transform.position = startPos + change;
         transform.rotation = Quaternion.Euler(0, 0, heading);
@@ -593,6 +596,8 @@ public sealed class MovementBehaviour : ResettableMonoBehaviour
         transform.rotation = Quaternion.Euler(transform.rotation.eulerAngles.x, transform.rotation.eulerAngles.y, initialHeading);
         startTime = Time.time;
         startVelocity = initialVelocity;
+        velocity = initialVelocity;
+        wanderingToReachableLoc = false;
         heading = startHeading = transform.rotation.eulerAngles.z;
         targetToAimFor = initialTargetToAimFor;
         configLoaded = false;

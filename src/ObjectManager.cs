@@ -201,7 +201,7 @@ internal static class ObjectManager
         }
         else
         {
-            UnityEngine.Object.Destroy(o);
+            UnityEngine.Object.Destroy(pb != null ? pb.gameObject : o);
         }
     }
 

@@ -245,8 +245,10 @@ public sealed class Player : MonoBehaviour
 		foreach(var enemy in enemiesToHit) {
 			handleEnemyCollisionHit(enemy);
 			// While contact lasts, a repeat hit follows every CollisionHitIntervalSeconds, that is
-			// 10 times a second.
-			enemyCollisionHitTimes[enemy] = Time.time + CollisionHitIntervalSeconds;
+			// 10 times a second. A hit that destroyed or pooled the enemy has removed it already.
+			if(enemyCollisionHitTimes.ContainsKey(enemy)) {
+				enemyCollisionHitTimes[enemy] = Time.time + CollisionHitIntervalSeconds;
+			}
 		}
 	}
 	
@@ -353,10 +355,9 @@ public sealed class Player : MonoBehaviour
 	internal void SwitchGun(int idx)
 	{
 		if(this.equipedGunSetIdx != idx) {
+			this.equipedGunSetIdx = idx;
 			UpdateSound();
 		}
-		
-		this.equipedGunSetIdx = idx;
 		
 		// An active temporary gun takes precedence. The levelled configuration is applied when it
 		// expires.

@@ -31,8 +31,8 @@ public sealed class PrototypeLevelGenerator : LevelGenerator
 				WaveConfiguration config = waveSpawnList[waveSpawnIdx];
 				
 				Vector3 playfieldSpawnPos = new Vector3(Random.Range(config.defaultPlayfieldSpawnRange.xMin, config.defaultPlayfieldSpawnRange.xMax),
-				                                        0f,
-				                                        Random.Range(config.defaultPlayfieldSpawnRange.yMin, config.defaultPlayfieldSpawnRange.yMax));
+				                                        1f - Random.Range(config.defaultPlayfieldSpawnRange.yMin, config.defaultPlayfieldSpawnRange.yMax),
+				                                        0f);
 				// Spawn ranges are normalised playfield coordinates. y is scaled by basePlaneTopY
 				// and x maps 0..1 to -w/2..w/2. Example: x 0.75 with width 40 gives 10.
 				float worldWidth = LevelScreenControl.Instance.GetPlayfieldWorldWidth(playfieldSpawnPos.y * LevelScreenControl.Instance.basePlaneTopY);
