@@ -96,7 +96,7 @@ public sealed class CollisionInitiator : ResettableMonoBehaviour
    private bool IsInLayerMask(int layer)
    {
       // Example: layer 8 matches when bit 0x100 is set in the mask.
-      return (collideWithLayers.value & (1 << layer)) > 0;
+      return (collideWithLayers.value & (1 << layer)) != 0;
    }
 
    private void CheckRaycast()

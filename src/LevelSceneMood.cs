@@ -59,15 +59,14 @@ public sealed class LevelSceneMood : MonoBehaviour {
 
     internal void SetStartColor(Color color) {
         sceneMoodLightColor = color;
-        // Stops any running fade; currentMoodLightColor is unchanged, so a later FadeTo starts
-        // from that and not this color.
+        // Stops any running fade; a later FadeTo starts from this color, the one on screen.
         moodLightFade = float.NaN;
     }
 
     internal void FadeTo(Color nextColor) {
         // Repeating the same target does not restart the fade.
         if (currentMoodLightColor != nextColor) {
-            lastMoodLightColor = currentMoodLightColor;
+            lastMoodLightColor = sceneMoodLightColor;
             currentMoodLightColor = nextColor;
             moodLightFade = 0;
         }

@@ -579,7 +579,7 @@ public sealed class MovementBehaviour : ResettableMonoBehaviour
         if (nextConfig != null)
         {
             followingConfigTime = startTime + timeToNextConfig;
-            followingTurnSpeed = nextConfig.turnSpeed;
+            followingTurnSpeed = nextConfig.turnSpeed * scalesLocalSpace.w;
         }
         else
         {

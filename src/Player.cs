@@ -182,7 +182,7 @@ public sealed class Player : MonoBehaviour
 
 	private void Update()
 	{
-		if(Input.GetKeyDown(KeyCode.X)) {
+		if(BuildInfo.ShouldShowDebug(true) && Input.GetKeyDown(KeyCode.X)) {
 			damageReceiver_OnDamageEvent(4.352346e+10f, null, null);
 		}
 		
@@ -511,6 +511,7 @@ public sealed class Player : MonoBehaviour
 	private void collidingEnemy_OnDestroyOrPooledEvent(object sender, EventArgs e)
 	{
 		Enemy enemy = (sender as LifetimeEvents).GetComponent<Enemy>();
+		(sender as LifetimeEvents).OnDestroyOrPooledEvent -= collidingEnemy_OnDestroyOrPooledEvent;
 		
 		if(enemyCollisionHitTimes.ContainsKey(enemy)) {
 			enemyCollisionHitTimes.Remove(enemy);

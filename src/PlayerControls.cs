@@ -39,7 +39,7 @@ public sealed class PlayerControls : MonoBehaviour
 	
 	private bool dontCloseOnNextMouseUp = false;
 	
-	private int nextGunSwitchIdx;
+	private int nextGunSwitchIdx = -1;
 	
 	private float nextGunSwitchTime = 0f;
 	

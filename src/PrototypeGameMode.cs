@@ -121,10 +121,10 @@ public sealed class PrototypeGameMode : GameMode
 		// Counts every kill, including ones made after the target has already been reached.
 		enemyDestroyCount++;
 		
-		// Check if player has eliminated sufficient amount of enemies to win
-		if (enemyDestroyCount >= enemiesRequiredToWin)
+		// Check if player has eliminated sufficient amount of enemies to win; only during play, so
+		// a later kill does not restart the outro or end the game again.
+		if (enemyDestroyCount >= enemiesRequiredToWin && state == PrototypeGameModeState.Play)
 		{
-			// Re-entered on each later kill, which only switches spawning off again.
 			setState_WaitForClearScreen();
 		}
 		

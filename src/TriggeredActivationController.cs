@@ -51,6 +51,12 @@ public sealed class TriggeredActivationController : MonoBehaviour {
     this.refreshActivation(true);
   }
 
+  private void OnDestroy() {
+    for (int i = 0; i < this.triggers.Count; i++) {
+      this.triggers[i].OnTriggerActivationChanged -= this.trigger_OnTriggerActivationChanged;
+    }
+  }
+
   #endregion
 
   #region Private

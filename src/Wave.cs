@@ -185,7 +185,7 @@ public sealed class Wave : MonoBehaviour
 
         // A combo pays out only when every member of a group with an id above 0 died with
         // hitpoints at 0 or below.
-        if (group != null && group.id > 0 && group.killCount == 0)
+        if (group != null && group.id > 0 && group.killCount == 0 && GameMode.Instance != null)
         {
             GameMode.Instance.OnComboKilled((int)Mathf.Round(group.comboBonus), enemy.transform.position);
         }

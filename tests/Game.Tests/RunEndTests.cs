@@ -10,6 +10,18 @@ namespace Game.Tests
     /// real Level set-up (offline, or with the backend stand-in).</summary>
     public class RunEndTests
     {
+        /// <summary>Hits the ship past its shield, then past its structure, as crashes do; then runs the commands.</summary>
+        private static string Crash(GameSession game, params string[] commands)
+        {
+            game.Call(() =>
+            {
+                Player.Instance.GetComponent<DamageReceiver>().OnDamage(1000f, null);
+                Player.Instance.GetComponent<DamageReceiver>().OnDamage(1000f, null);
+                return null;
+            });
+            return game.Run(commands);
+        }
+
         [Fact]
         public void KilledEnemiesDropLootThatIsCollectedAndTheConsumableFires()
         {
@@ -56,7 +68,7 @@ namespace Game.Tests
             using (var game = GameSession.Playing())
             {
                 game.Call(() => { PersistentState.Instance.Continues = 1; return null; });
-                string panel = game.Run("key X", "key X", "screen");
+                string panel = Crash(game, "screen");
                 Assert.Equal("Continue", game.State);
                 Assert.Equal(0f, game.Call(() => Time.timeScale));
                 Assert.Contains("text Countdown: 9", panel);
@@ -73,7 +85,8 @@ namespace Game.Tests
                 Assert.DoesNotContain("button BuyContinue", game.Run("screen"));
 
                 // once the shield is gone, a second death with nothing to pay with times out
-                game.Run("wait 6", "key X", "key X");
+                game.Run("wait 6");
+                Crash(game);
                 Assert.Equal("Continue", game.State);
                 Assert.Contains("text BuyContinueLabel: BUY", game.Run("screen"));
                 string over = game.Run("wait 14", "screen");
@@ -90,7 +103,7 @@ namespace Game.Tests
         {
             using (var game = GameSession.Playing())
             {
-                string countdown = Regex.Match(game.Run("key X", "key X", "click BuyContinue", "wait 1.5", "screen"), "text Countdown: .").Value;
+                string countdown = Regex.Match(Crash(game, "click BuyContinue", "wait 1.5", "screen"), "text Countdown: .").Value;
                 string notice = game.Run("wait 3", "screen");
                 Assert.Contains("NOT ENOUGH PREMIUM", notice);
                 // the countdown waits while the notice is open
@@ -107,7 +120,8 @@ namespace Game.Tests
                 Assert.Contains("Analytics: item_bought type=continue", game.Log);
                 Assert.True((bool)game.Call(() => Player.Instance.superShield.activeSelf));
 
-                game.Run("wait 6", "key X", "key X", "click CloseContinue", "wait 4");
+                game.Run("wait 6");
+                Crash(game, "click CloseContinue", "wait 4");
                 Assert.Equal("GameOver", game.State);
                 Assert.Contains("button GameOverRetry", game.Run("screen"));
             }
@@ -127,7 +141,7 @@ namespace Game.Tests
                 int id = (int)game.Call(() => PersistentState.Instance.PlayerId);
 
                 // the outro sends the score the run ended with
-                int score = GameSession.Score(game.Run("key X", "key X", "screen"));
+                int score = GameSession.Score(Crash(game, "screen"));
                 Assert.True(score > 0);
                 game.Run("click CloseContinue", "wait 4");
                 Assert.True(game.WaitFor(() => server.LeagueScore(id) == score));
@@ -168,7 +182,7 @@ namespace Game.Tests
                 // the run's next score update finds it gone
                 Assert.True(game.WaitFor(() => !(bool)game.Call(() => Backend.IsConnected)));
 
-                score = GameSession.Score(game.Run("key X", "key X", "click CloseContinue", "wait 4", "screen"));
+                score = GameSession.Score(Crash(game, "click CloseContinue", "wait 4", "screen"));
                 Assert.True(score > 0);
                 Assert.True(game.WaitFor(() => (int)game.Call(() => PersistentState.Instance.BestReachedOfflineScore) == score));
                 // offline there is no name prompt
