@@ -103,12 +103,7 @@ public abstract class GuiManager : MonoBehaviour
 
         OnCleanUp();
         PlatformScreen.OnChanged -= PlatformScreen_OnChanged;
-        // Only clear the static slot if it belongs to this object, so a rejected duplicate being
-        // destroyed leaves the live instance registered.
-        if (Instance == this)
-        {
-            Instance = null;
-        }
+        Instance = null;
     }
 
     protected abstract void buildGui();

@@ -9,6 +9,8 @@ using System.Collections.Generic;
 /// bit first.
 /// </summary>
 public static class LZW {
+	// Latin-1 maps each byte to one char and back.
+	private static readonly Encoding Latin1 = Encoding.GetEncoding(28591);
 	
     public static byte[] Encode(string inputStr, Encoding encoding=null) {
         if (encoding == null) encoding = Encoding.UTF8;
@@ -76,8 +78,8 @@ public static class LZW {
 
 	public static string StringEncode(string inputStr, Encoding encoding=null) {
 		byte[] compressedBytes = LZW.Encode(inputStr, encoding);		
-		// Latin-1 maps each byte to one char and back, so Decode(string) gets the same bytes.
-		return Encoding.GetEncoding(28591).GetString(compressedBytes, 0, compressedBytes.Length);
+		// One char a byte, so Decode(string) gets the same bytes.
+		return Latin1.GetString(compressedBytes, 0, compressedBytes.Length);
 	}
 
 
@@ -120,13 +122,13 @@ public static class LZW {
                 s2 = word;
             }
         }
-        return Encoding.UTF8.GetString(Encoding.GetEncoding(28591).GetBytes(s));
+        return Encoding.UTF8.GetString(Latin1.GetBytes(s));
     }
 
 	
 
 	public static string Decode(string toDecode) {
-		byte[] bytes = Encoding.GetEncoding(28591).GetBytes(toDecode);
+		byte[] bytes = Latin1.GetBytes(toDecode);
 		return LZW.Decode(bytes);
 	}
 }
